@@ -8,6 +8,15 @@ using System.Net;
 
 namespace GarvoLia
 {
+    /// <summary>
+    /// PTP messageType values that SendPTP can build.
+    /// </summary>
+    public enum PTP_MESSAGE_TYPE
+    {
+        PTP_MESSAGE_SYNC = 0,
+        PTP_MESSAGE_DELAY_REQ = 1
+    }
+
     #region PTPv2 Structure Models
 
     /// <summary>

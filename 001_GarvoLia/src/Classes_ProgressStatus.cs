@@ -57,7 +57,22 @@ namespace GarvoLia
             EndCopyFile,
             CopyFilesComplete,
             Restarting,
-            RestartComplete
+            RestartComplete,
+            // The copy and restart workers report under the first name of each pair, and
+            // FormMainApp reads the same value under the second.
+            Completed,
+            StatusInfo = Completed,
+            Copy,
+            UpdateFileToCopy = Copy,
+            Restart,
+            RestartDevice = Restart,
+            CompletedOk,
+            UpdateDeviceRestartStatus = CompletedOk,
+            UpdateProgess,
+            UpdateFilesCopied,
+            Unzip,
+            Pending,
+            WaitingForDeviceReboot = Restarting
         };
         #endregion
 
