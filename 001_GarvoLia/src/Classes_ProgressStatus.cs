@@ -58,8 +58,8 @@ namespace GarvoLia
             CopyFilesComplete,
             Restarting,
             RestartComplete,
-            // The copy and restart workers report under the first name of each pair, and
-            // FormMainApp reads the same value under the second.
+            // FormMainApp reads the first name of each pair, and the copy and restart workers
+            // report the same value under the second.
             Completed,
             StatusInfo = Completed,
             Copy,

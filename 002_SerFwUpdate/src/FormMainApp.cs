@@ -315,6 +315,14 @@ namespace SerFwUpdate
                             return;
                         }
 
+                        // check the extracted legacy package against its LOAD_SP.TXT
+                        if (!_IsFWUpdateSER32eNextGen && !ValidateFirmware(_FwExtractPath))
+                        {
+                            textBoxFWfile.Text = "";
+                            EnableStepOne();
+                            return;
+                        }
+
                         // parse file or folder to get size required
                         if (!_IsFWUpdateSER32eNextGen)
                         { textBoxSpaceRequired.Text = string.Format("{0:n0}", GetDirectorySize(_FwExtractPath)); }
@@ -922,7 +930,7 @@ namespace SerFwUpdate
 
                 Application.DoEvents();
                 bool found = Commands_Modbus.GetMACandApp(_tbl[rowIndex].Ip, _portModbus, Properties.Settings.Default.ModbusTimeout,
-                    ref foundMAC, ref _appidstr);
+                    out foundMAC, out _appidstr);
                 Application.DoEvents();
                 if (!found)
                 {

@@ -24,6 +24,8 @@ namespace SerFwUpdate
             InitializeComponent();
             _RestartMonObj._backgroundWorkerRestartMonitor.ProgressChanged += new ProgressChangedEventHandler(_backgroundWorkerRestartMonitor_ProgressChanged);
             _RestartMonObj._backgroundWorkerRestartMonitor.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_backgroundWorkerRestartMonitor_RunWorkerCompleted);
+            // A monitor that ended before the dialog opened (no device left to watch) closes it at once
+            Shown += (sender, e) => { if (!_RestartMonObj._backgroundWorkerRestartMonitor.IsBusy) UpdateComplete(); };
         }
 
         #region BackGround Worker Functions
