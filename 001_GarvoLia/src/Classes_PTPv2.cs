@@ -379,6 +379,8 @@ namespace GarvoLia
     #region PTPv2 Protocol Functions
     public class PTPv2
     {
+        // Where SendPTP sends: the PTP primary multicast group unless a caller points it elsewhere.
+        public static string DestinationAddress = "224.0.1.129";
 
         #region PTP Message Building Methods
         /// <summary>
@@ -589,9 +591,9 @@ namespace GarvoLia
                 // Unchecked arithmetic, so 65535 wraps to 0.
                 sequenceId++;
 
-                // Sent to the PTP multicast group on event port 319. SendUDPmsg also binds local
+                // Sent to DestinationAddress on event port 319. SendUDPmsg also binds local
                 // port 319, which fails if that port is in use.
-                EthernetTransportLayer.SendUDPmsg("224.0.1.129", 319, buffer);
+                EthernetTransportLayer.SendUDPmsg(DestinationAddress, 319, buffer);
 
                 // Pause compares this value against elapsed microseconds.
                 Pause(pauseNanoseconds);
