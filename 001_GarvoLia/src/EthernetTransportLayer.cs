@@ -53,7 +53,8 @@ namespace GarvoLia
                 // return based on the WaitOne Method using the Timeout
                 // value set in this function
 
-                result = tmp_s.BeginConnect(server, port, null, null).AsyncWaitHandle.WaitOne(timeout, true);
+                IAsyncResult connecting = tmp_s.BeginConnect(server, port, null, null);
+                result = connecting.AsyncWaitHandle.WaitOne(timeout, true);
                 // On timeout the temporary socket is closed and s stays null.
                 if (result == false)
                 {
@@ -61,8 +62,9 @@ namespace GarvoLia
                     s = null;
                     return false;
                 }
-                else  // Connection was successful.
+                else  // The attempt finished: EndConnect throws if it was refused.
                 {
+                    tmp_s.EndConnect(connecting);
                     s = tmp_s;
                 }
 
