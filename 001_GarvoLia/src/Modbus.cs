@@ -237,7 +237,7 @@ namespace GarvoLia
 
 
             // Receive response.
-            byte[] aResponse = new byte[256];
+            byte[] aResponse = new byte[260];
             int Count = 0;
 
             try
@@ -253,7 +253,7 @@ namespace GarvoLia
             }
 
             // Only the reply length is checked, not the byte count. A short reply for many
-            // registers leaves the tail of the zeroed 256-byte buffer in the results.
+            // registers leaves the tail of the zeroed 260-byte buffer in the results.
             if (Count < 9)
                 return null;
 
