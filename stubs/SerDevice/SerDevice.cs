@@ -47,6 +47,7 @@ namespace SerDeviceStub
         long nbBase, nbNext;
         byte[] nbImage;
         static X509Certificate2 cert;
+        static readonly object certLock = new object();
 
         public SerDevice(string ip, string deviceFile)
         {
@@ -72,11 +73,12 @@ namespace SerDeviceStub
         #region Start, stop, restart
         public void Start()
         {
+            lock (certLock)
+                if (cert == null) cert = MakeCertificate();
             lock (sync)
             {
                 if (running) return;
                 running = true;
-                if (cert == null) cert = MakeCertificate();
             }
             try
             {
