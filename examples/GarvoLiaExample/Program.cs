@@ -48,7 +48,8 @@ namespace GarvoLiaExample
                 ref timeSource, ref timeQuality, ref timeSourceSetting, ref portState);
             Console.WriteLine("Self test:     " + selfTest);
             Console.WriteLine("PTP licence:   " + ptpKey);
-            Console.WriteLine("Time source:   {0} (setting {1}), quality {2}", timeSource, timeSourceSetting, timeQuality);
+            Console.WriteLine("Time source:   {0}, setting {1}, quality {2}", PTPv2_Strings.GetTimeSource(timeSource),
+                timeSourceSetting, timeQuality);
 
             string domain, state, clockClass, accuracy, source;
             int portConfig;
