@@ -161,8 +161,9 @@ namespace SerDeviceStub
 
         void Listen(int port, Action<TcpClient> serve)
         {
+            // No explicit ReuseAddress: Mono sets SO_REUSEADDR on every socket already (quick rebind after a
+            // restart), and setting it also sets SO_REUSEPORT, which would let a second stand-in share the address.
             var l = new TcpListener(addr, port);
-            l.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             l.Start();
             Keep(l.Stop);
             Run(() =>
@@ -184,7 +185,6 @@ namespace SerDeviceStub
         void Receive(int port, Action<UdpClient, byte[], IPEndPoint> on)
         {
             var u = new UdpClient();
-            u.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             u.Client.Bind(new IPEndPoint(addr, port));
             bool closed = false;
             Keep(() => { closed = true; u.Close(); });
@@ -548,10 +548,10 @@ namespace SerDeviceStub
             return true;
         }
 
-        /// <summary>A self-signed certificate made once per process (Mono.Security; Mono has no CertificateRequest).</summary>
+        /// <summary>A self-signed certificate made once per process (Mono.Security: Mono has no CertificateRequest).</summary>
         static X509Certificate2 MakeCertificate()
         {
-            var rsa = new RSACryptoServiceProvider(2048);
+            var rsa = new RSACryptoServiceProvider(1024);   // 2048 takes Mono up to seconds; loopback only
             var b = new Mono.Security.X509.X509CertificateBuilder(3);
             b.SerialNumber = BitConverter.GetBytes(DateTime.UtcNow.Ticks);
             b.IssuerName = b.SubjectName = "CN=SER device stand-in";
