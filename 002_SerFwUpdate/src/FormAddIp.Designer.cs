@@ -80,7 +80,7 @@ namespace SerFwUpdate
             this.Name = "FormAddIp";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Add SER by IP";
             this.ResumeLayout(false);
             this.PerformLayout();

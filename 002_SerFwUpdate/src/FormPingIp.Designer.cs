@@ -125,7 +125,7 @@ namespace SerFwUpdate
             this.Name = "FormPingIp";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Auto Find SER's";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormPingIp_FormClosing);
             this.ResumeLayout(false);

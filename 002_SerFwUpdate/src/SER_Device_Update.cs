@@ -16,8 +16,8 @@ namespace SerFwUpdate
         public const string SER_MODEL_2408 = "SER-2408";
         public const string SER_MODEL_32e = "SER-32e";
 
-        // Model register (9001) values. The SER-32e value 3233 is the one the device stand-in
-        // (stubs/SerDevice/devices/SER-32e.txt) reports.
+        // Model register (9001) values. 3233 for the SER-32e is a value chosen here, not read from a
+        // device; the device stand-in's stubs/SerDevice/devices/SER-32e.txt reports the same.
         private const ushort MODEL_3200 = 3200;
         private const ushort MODEL_2408 = 2408;
         private const ushort MODEL_32e = 3233;
