@@ -20,31 +20,47 @@ namespace SerFwUpdate.Tests
         /// <summary>Text of every message box shown, in order.</summary>
         public static readonly List<string> Messages = new List<string>();
 
+        private static WindowsFormsSynchronizationContext _context;
+
         /// <summary>
-        /// Runs body on a new STA thread with a WinForms synchronization context, so that
-        /// BackgroundWorker reports come back to it, and answers dialogs while it runs. A message
-        /// box that no queued answer matches is recorded and answered with its first button.
+        /// Runs body on the tests' one UI thread, which has a WinForms synchronization context so
+        /// that BackgroundWorker reports come back to it, and answers dialogs while it runs. A
+        /// message box that no queued answer matches is recorded and answered with its first button.
         /// </summary>
         public static void Run(Action body, int timeoutMs = 120000)
         {
-            Exception error = null;
-            lock (_answers) { _answers.Clear(); Messages.Clear(); }
-            Thread t = new Thread(() =>
+            if (_context == null)
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => AnswerTop();
-                timer.Start();
+                ManualResetEvent ready = new ManualResetEvent(false);
+                Thread t = new Thread(() =>
+                {
+                    _context = new WindowsFormsSynchronizationContext();
+                    SynchronizationContext.SetSynchronizationContext(_context);
+                    System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+                    timer.Tick += (s, e) => AnswerTop();
+                    timer.Start();
+                    ready.Set();
+                    Application.Run();
+                });
+                t.IsBackground = true;
+                t.SetApartmentState(ApartmentState.STA);
+                t.Start();
+                ready.WaitOne();
+            }
+            Exception error = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            _context.Post(_ =>
+            {
                 try { body(); }
                 catch (Exception ex) { error = ex; }
-                timer.Stop();
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     f.Dispose();
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            if (!t.Join(timeoutMs))
+                lock (_answers) { _answers.Clear(); }
+                done.Set();
+            }, null);
+            if (!done.WaitOne(timeoutMs))
                 throw new TimeoutException("UI test did not finish; open forms: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Text)));
+            Messages.Clear();
             if (error != null)
                 throw new Exception(error.Message, error);
         }
