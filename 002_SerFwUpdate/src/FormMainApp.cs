@@ -531,7 +531,7 @@ namespace SerFwUpdate
             { return; }
 
             // load list and datagridview and do checks
-            dataGridView1.Rows.Clear();
+            _tbl.Clear();
             _dataGridView_BeforeUpdate = "";
             m_ColumnCheckbox.Checked = false;
             EnableUpdate(false);
@@ -623,7 +623,12 @@ namespace SerFwUpdate
                 }
             }
             if (!bDuplicate)
-            { _tbl.Add(ser); }
+            {
+                _tbl.Add(ser);
+                // The new row is queried here rather than from the grid's RowsAdded event, which
+                // Mono's DataGridView does not raise for rows of a bound list.
+                dataGridView1_RowsAdded(dataGridView1, new DataGridViewRowsAddedEventArgs(_tbl.Count - 1, 1));
+            }
             else
             {
                 // scroll to row
@@ -1069,8 +1074,8 @@ namespace SerFwUpdate
         }
 
         /// <summary>
-        /// When sercfg is null, the current devices are removed and added back. This fires
-        /// RowsAdded for each one, so every device is queried again. The controls are disabled
+        /// When sercfg is null, the current devices are removed and added back through
+        /// AddIpToView, so every device is queried again. The controls are disabled
         /// while this runs.
         /// </summary>
         private void ReloadDGV(ser_config sercfg)
@@ -1136,9 +1141,9 @@ namespace SerFwUpdate
             foreach (DataGridViewRow dgvr in dataGridView1.SelectedRows)
             {
                 string itemNum = dgvr.Cells[DGVC_IPAddress.Index].Value.ToString();
-                // Removes grid rows directly. Row indexes already queued for an update would no
-                // longer match.
-                dataGridView1.Rows.Remove(dgvr);
+                // Removes the row's device from the bound list. Row indexes already queued for an
+                // update would no longer match.
+                _tbl.Remove((SER_Device_Update)dgvr.DataBoundItem);
             }
             EnableStepThree();
         }
