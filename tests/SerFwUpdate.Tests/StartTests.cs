@@ -1,4 +1,6 @@
+using System.Configuration;
 using System.Text;
+using GarvoLia;
 using System.Windows.Forms;
 using SerFwUpdate.File_Support;
 using Xunit;
@@ -19,6 +21,10 @@ namespace SerFwUpdate.Tests
                     Assert.Equal(b == "buttonSelectFW" || b == "buttonAbout", Ui.Field<Button>(f, b).Enabled);
                 f.Close();
                 Assert.Empty(Ui.Messages);
+                // The saved settings read back as they were, not empty
+                ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(FormMainApp).Assembly.GetType("SerFwUpdate.Properties.Settings").GetProperty("Default").GetValue(null);
+                settings.Reload();
+                Assert.Equal(FTP.DefaultUserName, settings["FtpUserName"]);
             });
         }
 

@@ -14,6 +14,15 @@ namespace SerFwUpdate.Properties
             get { return defaultInstance; }
         }
 
+        // Mono saves a setting that was never assigned as an empty value, which reads back as ""
+        // instead of its default, so each one is assigned before saving.
+        public override void Save()
+        {
+            foreach (SettingsProperty p in Properties)
+                this[p.Name] = this[p.Name];
+            base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string Folder_FW_Update
