@@ -16,7 +16,6 @@ namespace SerFwUpdate
         /// </summary>
         private static TimeSpan _RestartTimeLimit = TimeSpan.FromMinutes(3);
         private double _waitFw = 0;
-        private UInt16 _waitBuild = 0;
         private double _fw = 0;
         private UInt16 _build = 0;
         /// <summary>
@@ -68,11 +67,11 @@ namespace SerFwUpdate
         #endregion
 
         #region Public Functions
-        // The package version that each restarted device must report
+        // The package version that each restarted device must report. The build is not compared,
+        // as the device's build changes with every update.
         public void SetFW(double fw, UInt16 build)
         {
             _waitFw = fw;
-            _waitBuild = build;
         }
 
         // The device was asked to restart, so the worker starts watching it
