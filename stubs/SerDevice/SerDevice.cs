@@ -657,7 +657,7 @@ namespace SerDeviceStub
                 }
                 else return;
             }
-            Thread.Sleep(20);   // lets the sender close its one-shot socket on the same port first
+            Thread.Sleep(100);  // lets the sender close its one-shot socket on the same port first
             byte[] a = new byte[24];
             PutDw(a, 0, 0x4255524E);
             a[4] = 65;
