@@ -28,10 +28,16 @@ namespace GarvoLia.Tests
                 if (reports.Count == cancelAfter) worker.CancelAsync();
             };
             worker.RunWorkerCompleted += (s, e) => { wasCancelled = e.Cancelled; finished.Set(); };
-            Task.Run(() => worker.RunWorkerAsync(cfg));    // off the test's context, as from a plain thread
+            // Reports are handled in order on the worker's thread, so a cancel takes effect at once
+            Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new InlineContext()); worker.RunWorkerAsync(cfg); });
             Assert.True(finished.WaitOne(15000));
             cancelled = wasCancelled;
             return reports.ToArray();
+        }
+
+        class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { d(state); }
         }
 
         [Fact]
