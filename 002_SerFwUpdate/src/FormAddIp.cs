@@ -27,7 +27,7 @@ namespace SerFwUpdate
         /// Four dotted numbers are required, since IPAddress.TryParse also takes short forms such
         /// as "10.1".
         /// </summary>
-        private bool IsValidIPv4(string text)
+        internal static bool IsValidIPv4(string text)
         {
             IPAddress address;
             if (!IPAddress.TryParse(text, out address))

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Windows.Forms;
 
 namespace SerFwUpdate
@@ -111,11 +110,10 @@ namespace SerFwUpdate
         private static bool TryParseIPv4(string text, out uint value)
         {
             value = 0;
-            IPAddress address;
             text = text.Trim();
-            if (!IPAddress.TryParse(text, out address) || address.AddressFamily != AddressFamily.InterNetwork || text.Split('.').Length != 4)
+            if (!FormAddIp.IsValidIPv4(text))
                 return false;
-            byte[] b = address.GetAddressBytes();
+            byte[] b = IPAddress.Parse(text).GetAddressBytes();
             value = ((uint)b[0] << 24) | ((uint)b[1] << 16) | ((uint)b[2] << 8) | b[3];
             return true;
         }
