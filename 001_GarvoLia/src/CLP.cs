@@ -62,10 +62,14 @@ namespace GarvoLia
                                 hasError = true;
                                 Console.WriteLine(string.Format("ERROR: Unrecognized command line argument '{0}'!", arg));
                             }
+                            else if (destination.ContainsKey(name))
+                            {
+                                // A switch given twice is an error, as Hashtable.Add would throw.
+                                hasError = true;
+                                Console.WriteLine(string.Format("ERROR: Duplicate command line argument '{0}'!", arg));
+                            }
                             else
                             {
-                                // Hashtable.Add throws ArgumentException if the same switch
-                                // appears twice.
                                 destination.Add(name, value);
                             }
                         }

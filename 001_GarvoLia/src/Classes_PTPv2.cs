@@ -163,7 +163,7 @@ namespace GarvoLia
                     result = "Normal: PTP";
                     break;
                 case 7:
-                    result = "Normal: PTP";
+                    result = "Holdover: PTP";
                     break;
                 case 13:
                     result = "Normal: UTC";

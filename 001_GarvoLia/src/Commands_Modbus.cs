@@ -28,20 +28,20 @@ namespace GarvoLia
             {
                 if (!EthernetTransportLayer.ConnectTcp(out s, ipaddr, Modbus.Port, timeout)) return false;
                 Reboot(s);
+                // The reboot was sent, even if closing the dropped link below fails
+                ret = true;
                 // remote connection will be over after the reboot
                 Thread.Sleep(500);
                 s.Shutdown(SocketShutdown.Both);
                 s.Close();
-                ret = true;
             }
             catch
             {
                 if (s.Connected)
                 {
                     s.Shutdown(SocketShutdown.Both);
-                    s.Close();
                 }
-                ret = false;
+                s.Close();
             }
             return ret;
         }
@@ -709,8 +709,9 @@ namespace GarvoLia
                         break;
                     }
 
-                    // check counter end value
-                    if (maskstep > cfg._Xmax)
+                    // check counter end value: counting up ends past Xmax, counting down below the
+                    // start mask; the byte wrapping to 0 or 255 also ends it.
+                    if ((count == 0) ? (maskstep > cfg._Xmax || maskstep == 0) : (maskstep < mask || maskstep == 255))
                     {
                         e.Cancel = true;
                         break;

@@ -72,6 +72,7 @@ namespace GarvoLia
             catch   // Catch all exceptions.
             {
                 result = false;
+                tmp_s.Close();
             }
             // If the result variable returned true 
             // Then the socket is considered 
@@ -95,18 +96,20 @@ namespace GarvoLia
             {
                 // The constructor connects synchronously, using the default connect timeout rather
                 // than any caller value.
-                TcpClient client = new TcpClient(IPaddress, port);
-                NetworkStream stream = client.GetStream();
+                using (TcpClient client = new TcpClient(IPaddress, port))
+                {
+                    NetworkStream stream = client.GetStream();
 
-                stream.Write(data, 0, data.Length);
-                // Exactly one Read of at most 256 bytes, decoded as ASCII. A longer or split reply
-                // is cut short.
-                data = new byte[256];
-                Int32 bytes = stream.Read(data, 0, data.Length);
-                responseData = System.Text.Encoding.ASCII.GetString(data, 0, bytes);
+                    stream.Write(data, 0, data.Length);
+                    // Exactly one Read of at most 256 bytes, decoded as ASCII. A longer or split reply
+                    // is cut short.
+                    data = new byte[256];
+                    Int32 bytes = stream.Read(data, 0, data.Length);
+                    responseData = System.Text.Encoding.ASCII.GetString(data, 0, bytes);
 
-                stream.Close();
-                client.Close();
+                    stream.Close();
+                    client.Close();
+                }
             }
             catch (ArgumentNullException e)
             {
@@ -129,22 +132,24 @@ namespace GarvoLia
             IPEndPoint lep = new IPEndPoint(IPAddress.Any, port); // Same port as source (ptp standard)
             IPEndPoint rep = new IPEndPoint(IPAddress.Parse(IPaddress), port);
 
-            UdpClient client = new UdpClient();
-            try
+            using (UdpClient client = new UdpClient())
             {
+                try
+                {
 
-                client.Client.Bind(lep);
+                    client.Client.Bind(lep);
 
+                }
+                catch (System.Exception e)
+                {
+                    // The rethrown exception keeps only the message. The original type and stack trace
+                    // are lost.
+                    throw new System.Exception(e.Message);
+                }
+                // Send is outside the try, so send failures propagate in their original form.
+                client.Send(buffer, buffer.Length, rep);
+                client.Close();
             }
-            catch (System.Exception e)
-            {
-                // The rethrown exception keeps only the message. The original type and stack trace
-                // are lost.
-                throw new System.Exception(e.Message);
-            }
-            // Send is outside the try, so send failures propagate in their original form.
-            client.Send(buffer, buffer.Length, rep);
-            client.Close();
 
         }
         /// <summary>
@@ -167,10 +172,10 @@ namespace GarvoLia
                     var webRequest = WebRequest.Create(aUrl);
                     webRequest.Method = "HEAD";
                     webRequest.Timeout = aTimeoutMilliSeconds;
-                    var webResponse = (HttpWebResponse)webRequest.GetResponse();
-                    // Only status 200 counts as alive. Error statuses throw from GetResponse and
-                    // are caught, which also returns false.
-                    return webResponse.StatusCode == HttpStatusCode.OK;
+                    using (var webResponse = (HttpWebResponse)webRequest.GetResponse())
+                        // Only status 200 counts as alive. Error statuses throw from GetResponse and
+                        // are caught, which also returns false.
+                        return webResponse.StatusCode == HttpStatusCode.OK;
                 }
 
             }
@@ -300,9 +305,10 @@ namespace GarvoLia
             
             pProcess.Start();
             
-            // Reads all output until the process closes its stdout. The process is not waited on
-            // or disposed.
+            // Reads all output until the process closes its stdout, then waits for it to end.
             string cmdOutput = pProcess.StandardOutput.ReadToEnd();
+            pProcess.WaitForExit();
+            pProcess.Dispose();
 
             string pattern = @"(?<ip>([0-9]{1,3}\.?){4})\s*(?<mac>([a-f0-9]{2}-?){6})";
 

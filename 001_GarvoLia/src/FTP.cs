@@ -103,22 +103,24 @@ namespace GarvoLia
 
             while (!IsFtpLoginSuccessful(ip, user, password, timeout))
             {
-                FormCredentials dlg = new FormCredentials();
-                dlg.TopMost = true;
-                dlg.TopLevel = true;
-                dlg.Text = "Enter FTP Login - " + ip;
-                dlg.StartPosition = FormStartPosition.CenterScreen;
-                dlg.textBoxUsername.Text = user;
-                dlg.textBoxPassword.Text = password;
-                if (dlg.ShowDialog() != DialogResult.OK)
+                using (FormCredentials dlg = new FormCredentials())
                 {
-                    success = false;
-                    break;
-                }
-                else
-                {
-                    user = dlg.textBoxUsername.Text;
-                    password = dlg.textBoxPassword.Text;
+                    dlg.TopMost = true;
+                    dlg.TopLevel = true;
+                    dlg.Text = "Enter FTP Login - " + ip;
+                    dlg.StartPosition = FormStartPosition.CenterScreen;
+                    dlg.textBoxUsername.Text = user;
+                    dlg.textBoxPassword.Text = password;
+                    if (dlg.ShowDialog() != DialogResult.OK)
+                    {
+                        success = false;
+                        break;
+                    }
+                    else
+                    {
+                        user = dlg.textBoxUsername.Text;
+                        password = dlg.textBoxPassword.Text;
+                    }
                 }
             }
 

@@ -36,10 +36,13 @@ namespace GarvoLia
                 // system-configured proxy.
                 request.Proxy = null;
 
-                var response = request.GetResponse() as FtpWebResponse;
-                var reader = new StreamReader(response.GetResponseStream(), Encoding.ASCII);
-                var datastring = reader.ReadToEnd();
-                response.Close();
+                string datastring;
+                using (var response = request.GetResponse() as FtpWebResponse)
+                {
+                    var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                    datastring = reader.ReadToEnd();
+                    response.Close();
+                }
 
                 FTP_ParseListDirectory fl = new FTP_ParseListDirectory();
                 FileStruct[] filelist = fl.GetList(datastring);
@@ -92,10 +95,13 @@ namespace GarvoLia
             request.Timeout = 5000;
             request.ReadWriteTimeout = 5000;
 
-            var response = request.GetResponse() as FtpWebResponse;
-            var reader = new StreamReader(response.GetResponseStream(), Encoding.ASCII);
-            var datastring = reader.ReadToEnd();
-            response.Close();
+            string datastring;
+            using (var response = request.GetResponse() as FtpWebResponse)
+            {
+                var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                datastring = reader.ReadToEnd();
+                response.Close();
+            }
 
             FTP_ParseListDirectory fl = new FTP_ParseListDirectory();
             FileStruct[] filelist = fl.GetList(datastring);
@@ -113,10 +119,9 @@ namespace GarvoLia
                         string s_up_fn = filelist[j].Name.ToUpper();
                         Int64 s_fs = filelist[j].FileSize;
 
-                        // This is a substring test: a local name contains the remote name. For
-                        // example local "CONFIG.TXT.BAK" matches remote "CONFIG.TXT". The first
-                        // such match decides the result.
-                        if (ss_up.Contains(s_up_fn))
+                        // The whole names must match: local "CONFIG.TXT.BAK" does not match
+                        // remote "CONFIG.TXT". The first match decides the result.
+                        if (ss_up == s_up_fn)
                         {
                             file_missing = false;
                             if (files_size_expected[i] == s_fs)
@@ -223,16 +228,15 @@ namespace GarvoLia
             // is.
             f.CreateTime = DateTime.Parse(dateStr + " " + timeStr, System.Globalization.CultureInfo.GetCultureInfo("en-US"));
 
-            // Records whose remainder is under 5 chars throw here.
-            if (processstr.Substring(0, 5) == "<DIR>")
+            if (processstr.StartsWith("<DIR>"))
             {
                 f.IsDirectory = true;
                 processstr = processstr.Substring(5, processstr.Length - 5).Trim();
             }
             else
             {
-                // Cuts the size column up to the first space. FileSize is never set on this path
-                // and stays 0.
+                // Reads the size column up to the first space, then cuts it.
+                f.FileSize = Int64.Parse(processstr.Substring(0, processstr.IndexOf(' ')));
                 processstr = processstr.Remove(0, processstr.IndexOf(' ') + 1);
                 f.IsDirectory = false;
             }
@@ -281,20 +285,19 @@ namespace GarvoLia
             */
             var f = new FileStruct();
             var processstr = Record.Trim();
-            // Only 9 of the 10 permission characters are kept, e.g. "drwxr-xr-" from "drwxr-xr-x".
-            f.Flags = processstr.Substring(0, 9);
+            // The 10 permission characters, e.g. "drwxr-xr-x".
+            f.Flags = processstr.Substring(0, 10);
             f.IsDirectory = (f.Flags[0] == 'd');
             // Skips the 10 permission chars plus one separator. Whatever remains before the next
             // space (often the link count) is then discarded.
             processstr = (processstr.Substring(11)).Trim();
             _cutSubstringFromStringWithTrim(ref processstr, ' ', 0);    //跳过一部分
-            // After the skipped field, the next token is taken as owner. The group column is not
-            // parsed, so Group stays null.
+            // After the skipped field come the owner and group columns.
             f.Owner = _cutSubstringFromStringWithTrim(ref processstr, ' ', 0);
+            f.Group = _cutSubstringFromStringWithTrim(ref processstr, ' ', 0);
             string _fileSize = _cutSubstringFromStringWithTrim(ref processstr, ' ', 0);
 
-            // Throws FormatException if the size column is not numeric, for example when a group
-            // column shifts the fields.
+            // Throws FormatException if the size column is not numeric.
             Int64 fs = Int64.Parse(_fileSize);
             f.FileSize = (long)fs;
 

@@ -215,7 +215,7 @@ namespace GarvoLia
         }
         /// <summary>
         /// Returns null for a null socket, a count outside 1..125, a send/receive error, or a reply
-        /// shorter than 9 bytes.
+        /// too short to hold the registers asked for (an exception reply is 9 bytes).
         /// </summary>
         public static ushort[] ReadRegisters(Socket s, int RegisterName, byte NumberOfRegisters, int timeout)
         {
@@ -252,9 +252,9 @@ namespace GarvoLia
                 return null;
             }
 
-            // Only the reply length is checked, not the byte count. A short reply for many
-            // registers leaves the tail of the zeroed 260-byte buffer in the results.
-            if (Count < 9)
+            // The reply must hold every register asked for: 9 bytes of header, function code and
+            // byte count, then two bytes a register.
+            if (Count < 9 + 2 * NumberOfRegisters)
                 return null;
 
             ushort[] Results = new ushort[NumberOfRegisters];
@@ -313,13 +313,11 @@ namespace GarvoLia
                 return 0;
             }
 
-            // A coil reply is normally 10 bytes, so this 11-byte check rarely matches. Otherwise 0
-            // is returned.
-            if (Count == 0x0B)
+            // A single-coil reply is 10 bytes: header, function code, byte count and the coil
+            // status byte at 9. Otherwise 0 is returned.
+            if (Count == 0x0A)
             {
-                hi = aResponse[9];
-                lo = aResponse[10];
-                retVal = (ushort)((hi << 8) | lo);
+                retVal = aResponse[9];
             }
 
             return retVal;
@@ -485,15 +483,17 @@ namespace GarvoLia
             return ReadRegisterUInt32(s, RegisterHighWord, RegisterLowWord, ref Err);
         }
         /// <summary>
-        /// Two separate function 3 reads. Err reflects only the second read, so a failed high-word
-        /// read can go unnoticed.
+        /// Two separate function 3 reads. Err is 0 only when both reads succeed.
         /// </summary>
         public static uint ReadRegisterUInt32(Socket s, int RegisterHighWord, int RegisterLowWord, ref int Err)
         {
             Err = -1;
+            int ErrHigh = -1;
 
-            ushort SRhigh = ReadRegisterUInt16(s, RegisterHighWord, ref Err);
+            ushort SRhigh = ReadRegisterUInt16(s, RegisterHighWord, ref ErrHigh);
             ushort SRlow = ReadRegisterUInt16(s, RegisterLowWord, ref Err);
+            if (ErrHigh != 0)
+                Err = ErrHigh;
 
             // This is ugly - but it does work.
             return Convert.ToUInt32(String.Format("0x{0,4:X4}{1,4:X4}", SRhigh, SRlow), 16);

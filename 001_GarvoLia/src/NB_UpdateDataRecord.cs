@@ -35,7 +35,7 @@ namespace GarvoLia
         public NB_UpdateDataRecord(byte[] raw_packet)
         {
             if (raw_packet.Length < UpdateDataRecordHeaderLength)
-                return;
+                throw (new Exception("BadNBPacketException"));
 
             dwIdKey = 0;
             bNetBurnerPktType = 0;

@@ -88,6 +88,7 @@ namespace GarvoLia
         long m_dwExpectedNextAck;
         long m_nLastRTT = 0;
         int m_nOutOfOrder;
+        int m_nRetries;
         private IPAddress m_Device_Address;
         private String m_FileName;
         private bool m_RebootWhenDone;
@@ -105,6 +106,7 @@ namespace GarvoLia
             }
             catch
             {
+                m_nbu.NotifyError("Bad device address: " + Device_Address, (int)UpdateNotifyCause.Cause_NetWorkError);
             }
 
             m_FileName = FileName;
@@ -133,6 +135,7 @@ namespace GarvoLia
             }
             catch
             {
+                listener.Close();
                 e.Result = false;
                 e.Cancel = true;
                 return;
@@ -161,16 +164,37 @@ namespace GarvoLia
                         return;
                     }
                     Packet_Error_Count++;
+                    m_WorkerUDPlistener.ReportProgress(0, null);   // no record for a receive timeout
                 }
             }
             listener.Close();
-            e.Result = true;
+            e.Result = (m_eState == Update_State.Complete);
             return;
         }
 
         void WorkerUDPlistener_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             NB_UpdateDataRecord Rxp;
+            if (e.UserState == null)
+            {
+                // A receive timeout of 250 ms takes 25 ticks of 10 ms off the packet's timeout; once
+                // it has run out the packet is sent again, up to MAX_RETRY times.
+                m_nTimeOutCount -= 25;
+                if ((m_nTimeOutCount > 0) || m_WorkerUDPlistener.CancellationPending)
+                {
+                    return;
+                }
+                if (++m_nRetries > MAX_RETRY)
+                {
+                    m_nbu.NotifyError("Device does not answer", (int)UpdateNotifyCause.Cause_TimeOut);
+                    m_eState = Update_State.TimedOut;
+                    m_nbu.ReportState((int)m_eState);
+                    m_WorkerUDPlistener.CancelAsync();
+                    return;
+                }
+                SendPacket();
+                return;
+            }
             try
             {
                 Rxp = new NB_UpdateDataRecord((byte[])e.UserState);
@@ -180,6 +204,7 @@ namespace GarvoLia
                 // Not an update record, ignore it
                 return;
             }
+            m_nRetries = 0;
 
             ProcessPacket(Rxp);
             m_nbu.ReportState((int)m_eState);
@@ -196,7 +221,8 @@ namespace GarvoLia
 
         void WorkerUDPlistener_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-          m_nbu.UpdateComplete(e.Result);
+          // A cancelled or faulted worker has no result to read
+          m_nbu.UpdateComplete((e.Cancelled || (e.Error != null)) ? false : e.Result);
         }
 
         protected void SendPacket()     //From the example code is already big endian for c#.
@@ -301,15 +327,18 @@ namespace GarvoLia
                 Txp.Random_Record_Num = m_dwRandomValue;
 
                 IPEndPoint endpoint_rx = new IPEndPoint(IPAddress.Any, NB_DeviceDataRecord.UDP_NETBURNERID_PORT);
-                UdpClient udpClientTx = new UdpClient();
-                udpClientTx.ExclusiveAddressUse = false;
-                udpClientTx.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                udpClientTx.Client.Bind(endpoint_rx);
-                Txp.SendTo(udpClientTx, m_Device_Address);
-                udpClientTx.Close();
+                using (UdpClient udpClientTx = new UdpClient())
+                {
+                    udpClientTx.ExclusiveAddressUse = false;
+                    udpClientTx.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                    udpClientTx.Client.Bind(endpoint_rx);
+                    Txp.SendTo(udpClientTx, m_Device_Address);
+                    udpClientTx.Close();
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                m_nbu.NotifyError("Send failed: " + ex.Message, (int)UpdateNotifyCause.Cause_NetWorkError);
             }
         }
 
@@ -466,6 +495,10 @@ namespace GarvoLia
 
         protected bool DoUpdate()
         {
+            if (m_Device_Address == null)
+            {
+                return false;
+            }
             m_ConvertedS19 = S19Blob.S19FromFile(m_FileName);
             if (m_ConvertedS19 == null)
             {
@@ -482,6 +515,7 @@ namespace GarvoLia
             long l = 0xFFFFFFFFL;
             m_dwRandomValue &= l;
             m_nOutOfOrder = 0;
+            m_nRetries = 0;
             m_nLastInterval = 0;
             m_dwExpectedNextAck = 0;
 

@@ -54,6 +54,11 @@ namespace GarvoLia
                     int l = Convert.ToInt32(line.Substring(2, 2), 16);
 
                     long l1 = Convert.ToInt64(line.Substring(4, 8), 16);
+                    int sum = 0;    //count, address and data bytes, for the record's checksum
+                    for (int k = 2; k < line.Length - 2; k += 2)
+                    {
+                        sum += Convert.ToInt32(line.Substring(k, 2), 16);
+                    }
                     line = line.Substring(12);
                     if (CurPosition < 0)    //first time through and CurPosition has been initiallized to -1;
                     {
@@ -72,10 +77,13 @@ namespace GarvoLia
                         String s = line.Substring(i * 2, 2);
                         Blob[CurPosition++] = (ParseSignedByte(s));  //Store the data into the blob for this line. Updated CurPosition
                     }
-                    ParseSignedByte(line.Substring(line.Length - 2));   //This is the Csum for this record
+                    if (ParseSignedByte(line.Substring(line.Length - 2)) != (byte)~sum)   //This is the Csum for this record
+                    {
+                        bHadParseError = true;
+                    }
                     break;
                 case '7':
-                    ExecutionAddress = Convert.ToInt64(line.Substring(4, 7), 16);
+                    ExecutionAddress = Convert.ToInt64(line.Substring(4, 8), 16);
                     break;
             }
             return;                 
@@ -119,7 +127,7 @@ namespace GarvoLia
                     s19blob.bHadParseError = true;
                     return null;
                 }
-                if (s19blob.CurPosition < 0)
+                if (s19blob.CurPosition < 0 || s19blob.bHadParseError)
                 {
                     s19blob.bHadParseError = true;
                     return null;

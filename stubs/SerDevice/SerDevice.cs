@@ -37,6 +37,10 @@ namespace SerDeviceStub
         public int RestartMilliseconds = 3000;
         /// <summary>Text that [K,1] answers. Register 233 (key status) is read from Registers as it is.</summary>
         public string LicenceKey = "None";
+        /// <summary>FTP LIST answers in the Windows style ("12-24-15  04:58PM  size name") instead of the Unix one.</summary>
+        public bool WindowsListing;
+        /// <summary>NetBurner update records to drop unanswered, as if lost on the network.</summary>
+        public int NetBurnerRecordsToLose;
         #endregion
 
         readonly IPAddress addr;
@@ -258,6 +262,7 @@ namespace SerDeviceStub
             {
                 case 3:
                     if (v < 1 || v > 125) return new byte[] { 0x83, 3 };
+                    if (a + v > 9999) return new byte[] { 0x83, 2 };   // registers are 1-9999
                     r = new byte[2 + 2 * v];
                     r[0] = 3;
                     r[1] = (byte)(2 * v);
@@ -394,14 +399,15 @@ namespace SerDeviceStub
             }
         }
 
-        /// <summary>"-rw-rw-rw- 1 owner size Mon dd yyyy name" lines (no group column), as FTP_ParseListDirectory reads.</summary>
+        /// <summary>"-rw-rw-rw- 1 owner group size Mon dd yyyy name" lines, or Windows-style ones.</summary>
         string Listing(bool namesOnly)
         {
             var sb = new StringBuilder();
             lock (sync)
                 foreach (KeyValuePair<string, byte[]> f in Files)
-                    sb.Append(namesOnly ? f.Key : string.Format(CultureInfo.InvariantCulture,
-                        "-rw-rw-rw- 1 owner {0} {1:MMM dd yyyy} {2}", f.Value.Length, DateTime.Now, f.Key)).Append("\r\n");
+                    sb.Append(namesOnly ? f.Key : string.Format(CultureInfo.InvariantCulture, WindowsListing
+                        ? "{1:MM-dd-yy  hh:mmtt} {0,20} {2}" : "-rw-rw-rw- 1 owner group {0} {1:MMM dd yyyy} {2}",
+                        f.Value.Length, DateTime.Now, f.Key)).Append("\r\n");
             return sb.ToString();
         }
 
@@ -624,6 +630,13 @@ namespace SerDeviceStub
                 return;
             }
             if (d[4] != 65) return;
+            lock (sync)
+                if (NetBurnerRecordsToLose > 0)
+                {
+                    NetBurnerRecordsToLose--;
+                    Commands.Add("NB lost");
+                    return;
+                }
             int action = d[5], result = 0;
             long address = Dw(d, 12), len = Dw(d, 16), ack = address;
             lock (sync)

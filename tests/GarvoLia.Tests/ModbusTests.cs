@@ -38,6 +38,7 @@ namespace GarvoLia.Tests
                     Assert.Equal(0, err);
                     Assert.True(dev.Coils[10]);
                     Assert.Equal(1, Modbus.ReadCoil(s, 10));
+                    Assert.Equal(1, Modbus.ReadCoilUInt16(s, 10));
                     Assert.Equal("9:1", Modbus.WriteCoil(s, 10, 0, false));
                     Assert.Equal(0, Modbus.ReadCoil(s, 10));
                     Assert.False(dev.Coils[10]);
@@ -69,6 +70,11 @@ namespace GarvoLia.Tests
                     Assert.Null(Modbus.ReadRegisters(s, 9001, 0));
                     Assert.Null(Modbus.ReadRegisters(s, 9001, 126));
                     Assert.Equal(3200, Modbus.ReadRegisters(s, 9001, 125)[0]);
+                    // The device answers a read past register 9999 with an exception reply
+                    Assert.Null(Modbus.ReadRegisters(s, 10000, 1));
+                    err = 0;
+                    Modbus.ReadRegisterUInt32(s, 10000, 9001, ref err);
+                    Assert.Equal(-1, err);
                 }
             }
         }

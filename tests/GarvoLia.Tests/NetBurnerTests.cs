@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -39,10 +41,11 @@ namespace GarvoLia.Tests
 
         static byte[] BigEndian(long v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
 
+        // The second run loses the first record on the way, so it completes only by sending it again
         [Theory]
-        [InlineData(false, "NB execute ")]
-        [InlineData(true, "NB reboot ")]
-        public void CoreUpdateAction_SendsTheWholeS19AndCompletes(bool reboot, string last)
+        [InlineData(false, "NB execute ", 0)]
+        [InlineData(true, "NB reboot ", 1)]
+        public void CoreUpdateAction_SendsTheWholeS19AndCompletes(bool reboot, string last, int lost)
         {
             const long start = 0x00100000;
             byte[] data = Enumerable.Range(0, 1001).Select(i => (byte)(i * 7)).ToArray();
@@ -61,6 +64,7 @@ namespace GarvoLia.Tests
             {
                 using (var dev = Device.Start(Ip))
                 {
+                    dev.NetBurnerRecordsToLose = lost;
                     Notify n = new Notify();
                     Assert.True(Task.Run(() => NetBurnerUpdate.CoreUpdateAction(n, Ip, file, reboot, null, null)).Result);
                     Assert.True(n.Done.WaitOne(20000), string.Join(" | ", dev.Log()));
@@ -68,8 +72,8 @@ namespace GarvoLia.Tests
                     Assert.Empty(n.Errors);
                     Assert.Equal(new[] { 0, 46, 93, 100 }, n.Percent);
                     Assert.Equal((int)NetBurnerUpdate.Update_State.Complete, n.States.Last());
-                    Assert.Equal(new[] { "NB start " + start + " 1004", "NB data " + start + " 470", "NB data " + (start + 470) + " 470",
-                        "NB data " + (start + 940) + " 64", last + (sum & 0xFFFFFFFF) }, dev.Log());
+                    Assert.Equal(Enumerable.Repeat("NB lost", lost).Concat(new[] { "NB start " + start + " 1004", "NB data " + start + " 470", "NB data " + (start + 470) + " 470",
+                        "NB data " + (start + 940) + " 64", last + (sum & 0xFFFFFFFF) }), dev.Log());
                     if (reboot)
                         dev.WaitFor(d => d.Restarts == 1);
                 }
@@ -80,7 +84,9 @@ namespace GarvoLia.Tests
         [Theory]
         [InlineData("ZenraVel firmware notes\r\nnot an S-record file\r\n")]
         [InlineData(null)]
-        public void CoreUpdateAction_RefusesAFileThatIsNotS19(string text)
+        [InlineData("S3090010000001020305DC\r\n")]                            // a data byte that fails the checksum
+        [InlineData("S3090010000001020304DC\r\nS309000FFFF001020304EE\r\n")]  // a record below the first one
+        public void CoreUpdateAction_RefusesAFileThatIsNotAValidS19(string text)
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".S19");
             if (text != null) File.WriteAllText(file, text);
@@ -92,6 +98,24 @@ namespace GarvoLia.Tests
                 Assert.False(n.Done.WaitOne(300));
             }
             finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void CoreUpdateAction_ReportsAFailureWhenItCannotListenOnTheUpdatePort()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "S3090010000001020304DC\r\n");
+            // Held without address reuse, so the update's listener on port 20034 of every address can't bind
+            using (var holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                holder.Bind(new IPEndPoint(IPAddress.Parse(Device.Nobody), NetBurnerUpdate.UDP_NETBURNERID_PORT));
+                Notify n = new Notify();
+                Assert.True(NetBurnerUpdate.CoreUpdateAction(n, Device.Nobody, file, false, null, null));
+                Assert.True(n.Done.WaitOne(5000));
+                Assert.Equal(false, n.Result);
+                Assert.StartsWith((int)NetBurnerUpdate.UpdateNotifyCause.Cause_NetWorkError + ":Send failed", n.Errors.Single());
+            }
+            File.Delete(file);
         }
     }
 }

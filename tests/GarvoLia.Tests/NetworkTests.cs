@@ -84,8 +84,10 @@ namespace GarvoLia.Tests
             Assert.Empty(arp("not an address"));
         }
 
-        [Fact]
-        public void Ftp_UploadsFilesAndTheListingCheckFindsTheirSizes()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Ftp_UploadsFilesAndTheListingCheckFindsTheirSizes(bool windowsListing)
         {
             const string ftpIp = "127.0.0.27";
             string s19 = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_SER_SP_B.S19");
@@ -95,6 +97,7 @@ namespace GarvoLia.Tests
             {
                 using (var dev = Device.Start(ftpIp))
                 {
+                    dev.WindowsListing = windowsListing;
                     string user = FTP.DefaultUserName, pass = FTP.DefaultPassword;
                     Assert.True(FTP.FTPtoSER(ftpIp, ref user, ref pass, FTP.DefaultTimeout, false, "LOAD_SP.TXT", txt));
                     Assert.True(FTP.FTPtoSER(ftpIp, ref user, ref pass, FTP.DefaultTimeout, true, "SER_SP_B.S19", s19));
@@ -102,11 +105,13 @@ namespace GarvoLia.Tests
                     Assert.Equal(File.ReadAllBytes(s19), dev.Files["SER_SP_B.S19"]);
 
                     Assert.Equal("", FTP_ParseListDirectory.IsValidFileSizes(ftpIp, user, pass,
-                        new[] { "load_sp.txt", s19 }, new long[] { txt.Length, new FileInfo(s19).Length }));
+                        new[] { "load_sp.txt", "SER_SP_B.S19" }, new long[] { txt.Length, new FileInfo(s19).Length }));
                     Assert.Equal("(LOAD_SP.TXT) has file size mismatch! [Local=1,Remote=" + txt.Length + "]",
                         FTP_ParseListDirectory.IsValidFileSizes(ftpIp, user, pass, new[] { "LOAD_SP.TXT" }, new long[] { 1 }));
                     Assert.Equal("(MISSING.BIN) did not copy, missing from SER!",
                         FTP_ParseListDirectory.IsValidFileSizes(ftpIp, user, pass, new[] { "LOAD_SP.TXT", "missing.bin" }, new long[] { txt.Length, 1 }));
+                    Assert.Equal("(LOAD_SP.TXT.BAK) did not copy, missing from SER!",
+                        FTP_ParseListDirectory.IsValidFileSizes(ftpIp, user, pass, new[] { "LOAD_SP.TXT.BAK" }, new long[] { txt.Length }));
                     Assert.Equal("(no files)", FTP_ParseListDirectory.IsValidFileSizes(ftpIp, user, pass, null, null));
                 }
                 string u = FTP.DefaultUserName, p = FTP.DefaultPassword;

@@ -60,7 +60,7 @@ namespace GarvoLia.Tests
 
         [Theory]
         [InlineData(0, new[] { 1, 2, 3 })]
-        [InlineData(1, new[] { 3, 2, 1, 0 })]
+        [InlineData(1, new[] { 3, 2, 1 })]
         public void OutputMaskCounter_StepsTheMaskToTheEnd(int countDown, int[] masks)
         {
             using (var dev = Device.Start(Ip))
