@@ -256,9 +256,6 @@ namespace SerFwUpdate
 
         private void buttonSelectFW_Click(object sender, EventArgs e)
         {
-            // Cleared before EnableStepOne runs, so the DeleteTempFolder call inside it finds no
-            // folder to remove.
-            _FwExtractPath = "";
             if (Properties.Settings.Default.Folder_FW_Update == "")
             { Properties.Settings.Default.Folder_FW_Update = Environment.GetFolderPath(Environment.SpecialFolder.Personal); }
 
@@ -277,7 +274,10 @@ namespace SerFwUpdate
             // A new package invalidates any earlier before-update snapshot.
             _dataGridView_BeforeUpdate = "";
 
+            // The DeleteTempFolder call inside EnableStepOne removes the previous package's folder
+            // before the path is cleared.
             EnableStepOne();
+            _FwExtractPath = "";
 
             try
             {

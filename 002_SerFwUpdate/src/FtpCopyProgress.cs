@@ -59,14 +59,14 @@ namespace SerFwUpdate
         #region BackGround Worker Functions
         /// <summary>
         /// The handle check avoids setting DialogResult or closing a form that was never shown or
-        /// is already gone. A cancelled run closes the dialog as Cancel, any other finish as OK,
-        /// including runs where devices failed.
+        /// is already gone. A cancelled or failed run closes the dialog as Cancel, any other finish
+        /// as OK, including runs where devices failed.
         /// </summary>
         private void BackgroundWorkerFTP_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (this.IsHandleCreated)
             {
-                if (e.Cancelled)
+                if (e.Cancelled || e.Error != null)
                 {
                     DialogResult = DialogResult.Cancel;
                 }
@@ -190,8 +190,8 @@ namespace SerFwUpdate
 
         /// <summary>
         /// Busy-waits while pumping messages so that worker reports still reach the handlers until
-        /// the cancel is seen. CancellationPending stays true even after the worker finishes, so
-        /// this loop depends on the completion path.
+        /// the cancel is seen. CancellationPending is cleared when the worker's completion runs,
+        /// which the pumped messages let through.
         /// </summary>
         private void Progress_FormClosing(object sender, FormClosingEventArgs e)
         {

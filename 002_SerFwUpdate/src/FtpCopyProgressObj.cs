@@ -230,9 +230,9 @@ namespace SerFwUpdate
                     ftpError = true;
                 }
 
-                // The restart is requested only after every file was copied and verified. The UI
-                // thread performs the restart itself.
-                if (!ftpError && !_backgroundWorkerFTPcopy.CancellationPending)
+                // The restart is requested only after every file was copied and verified, and not
+                // after a cancelled transfer. The UI thread performs the restart itself.
+                if (!ftpError && !e.Cancel && !_backgroundWorkerFTPcopy.CancellationPending)
                 {
                     _backgroundWorkerFTPcopy.ReportProgress(100, new ProgressStatus(ProgressStatus.ProgressCommand.RestartDevice, next.Value.Ip, next.Key,
                         "", fileIndex, fileList.Length, ""));
@@ -283,25 +283,27 @@ namespace SerFwUpdate
             while (!IsFtpLoginSuccessful(ip, user, password))
             {
                 // Prompt user to enter user/pass because there was an error
-                FormCredentials setUser = new FormCredentials();
-                setUser.TopMost = true;
-                setUser.TopLevel = true;
-                setUser.Text += " - " + ip;
-                setUser.StartPosition = FormStartPosition.CenterScreen;
-
-                setUser.textBoxUsername.Text = user;
-                setUser.textBoxPassword.Text = password;
-
-                // The prompt is shown from the worker thread, so this blocks the copy until the
-                // user answers.
-                if (setUser.ShowDialog() != DialogResult.OK)
+                using (FormCredentials setUser = new FormCredentials())
                 {
-                    ftpValid = false;
-                    break;
-                }
+                    setUser.TopMost = true;
+                    setUser.TopLevel = true;
+                    setUser.Text += " - " + ip;
+                    setUser.StartPosition = FormStartPosition.CenterScreen;
 
-                user = setUser.textBoxUsername.Text;
-                password = setUser.textBoxPassword.Text;
+                    setUser.textBoxUsername.Text = user;
+                    setUser.textBoxPassword.Text = password;
+
+                    // The prompt is shown from the worker thread, so this blocks the copy until the
+                    // user answers.
+                    if (setUser.ShowDialog() != DialogResult.OK)
+                    {
+                        ftpValid = false;
+                        break;
+                    }
+
+                    user = setUser.textBoxUsername.Text;
+                    password = setUser.textBoxPassword.Text;
+                }
             }
 
             return ftpValid;
@@ -391,6 +393,10 @@ namespace SerFwUpdate
                 }
             }
 
+            // Fetching the response completes the upload and releases its kept-alive connection.
+            using (FtpWebResponse response = (FtpWebResponse)req.GetResponse())
+            {
+            }
 
             if (ret)
             {//incase of cancel, close off ftp session

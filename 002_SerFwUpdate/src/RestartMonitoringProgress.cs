@@ -16,6 +16,8 @@ namespace SerFwUpdate
         /// Created with the form. Its worker events are wired in the constructor.
         /// </summary>
         public RestartMonitoringProgressObj _RestartMonObj = new RestartMonitoringProgressObj();
+        // The last monitoring run ended with an error
+        private bool _MonitorFailed = false;
         #endregion
 
         #region Ctor
@@ -25,19 +27,20 @@ namespace SerFwUpdate
             _RestartMonObj._backgroundWorkerRestartMonitor.ProgressChanged += new ProgressChangedEventHandler(_backgroundWorkerRestartMonitor_ProgressChanged);
             _RestartMonObj._backgroundWorkerRestartMonitor.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_backgroundWorkerRestartMonitor_RunWorkerCompleted);
             // A monitor that ended before the dialog opened (no device left to watch) closes it at once
-            Shown += (sender, e) => { if (!_RestartMonObj._backgroundWorkerRestartMonitor.IsBusy) UpdateComplete(); };
+            Shown += (sender, e) => { if (!_RestartMonObj._backgroundWorkerRestartMonitor.IsBusy) { if (_MonitorFailed) DialogResult = DialogResult.Cancel; else UpdateComplete(); } };
         }
 
         #region BackGround Worker Functions
         /// <summary>
-        /// The same close rules as the copy dialog: a cancelled run ends as Cancel and any other
-        /// finish as OK, once a handle exists.
+        /// The same close rules as the copy dialog: a cancelled or failed run ends as Cancel and any
+        /// other finish as OK, once a handle exists.
         /// </summary>
         private void _backgroundWorkerRestartMonitor_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            _MonitorFailed = (e.Error != null);
             if (this.IsHandleCreated)
             {
-                if (e.Cancelled)
+                if (e.Cancelled || _MonitorFailed)
                 {
                     DialogResult = DialogResult.Cancel;
                 }

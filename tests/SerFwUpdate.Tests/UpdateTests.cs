@@ -133,11 +133,19 @@ namespace SerFwUpdate.Tests
         /// </summary>
         private static FormMainApp Update(string package, params string[] ips)
         {
+            return Update(null, package, ips);
+        }
+
+        /// <summary>The same, with prepare run on the form just before Update is clicked.</summary>
+        private static FormMainApp Update(Action<FormMainApp> prepare, string package, params string[] ips)
+        {
             FormMainApp f = Ui.NewMain();
             SelectPackage(f, package);
             foreach (string ip in ips)
                 f.AddIpToView(ip);
             Ui.Field<CheckBox>(f, "m_ColumnCheckbox").Checked = true;
+            if (prepare != null)
+                prepare(f);
             Ui.AnswerMessage("Are you sure?", "Yes");
             Ui.Click(f, "buttonUpdate");
             return f;
@@ -202,6 +210,42 @@ namespace SerFwUpdate.Tests
                     f.Close();
                 });
                 Assert.Empty(locked.Files);
+            }
+        }
+
+        [Fact]
+        public void CancelInTheCopyDialogEndsTheUpdateWithoutARestart()
+        {
+            string zip = LegacyPackage("SER-3200_FW_v215.zip", "v215");
+            using (SerDevice d = Device("127.0.0.54", "SER-3200"))
+            {
+                Ui.Run(() =>
+                {
+                    Ui.Answer(form => form is FtpCopyProgress, form => Ui.ClickButton(form, "Cancel"));
+                    FormMainApp f = Update(zip, "127.0.0.54");
+                    Assert.Contains("Update Canceled.", Ui.Messages);
+                    Assert.Equal(SER_Device_Update.UpdateStatus.Failed, Row(f, 0).Updatestatus);
+                    f.Close();
+                });
+                Assert.Equal(0, d.Restarts);
+            }
+        }
+
+        [Fact]
+        public void AFailedRestartMonitorIsNotReportedAsCompleted()
+        {
+            string zip = LegacyPackage("SER-3200_FW_v215.zip", "v215");
+            using (SerDevice d = Device("127.0.0.54", "SER-3200"))
+            {
+                Ui.Run(() =>
+                {
+                    // The monitor's worker throws once it has seen the device come back
+                    FormMainApp f = Update(form => Ui.Field<RestartMonitoringProgress>(form, "_RestartMonitoringForm")._RestartMonObj
+                        ._backgroundWorkerRestartMonitor.DoWork += (s, e) => { throw new InvalidOperationException("monitor failed"); }, zip, "127.0.0.54");
+                    Assert.Contains("Restart Monitoring Canceled.", Ui.Messages);
+                    Assert.DoesNotContain("Update Completed.", Ui.Messages);
+                    f.Close();
+                });
             }
         }
 
