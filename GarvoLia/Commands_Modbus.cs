@@ -16,8 +16,8 @@ namespace GarvoLia
 
         public static void Reboot(Socket s)
         {
-            int param = 0x0456;
-            Modbus.WriteRegister(s, 8001, param, true);
+            int cmd = 0x0456;
+            Modbus.WriteRegister(s, 8001, cmd, true);
         }
 
         public static bool RestartDevice(string ipaddr, int timeout)
@@ -334,16 +334,16 @@ namespace GarvoLia
 
             // Values are sector counts when register 9061 is nonzero. For example, 1000 sectors at
             // 512 bytes shows "512,000". When the sector size is 0, the raw counts are shown.
-            double validDisk = Modbus.ReadRegisterUInt32(_Socket, 9062, 9063);
-            double valiFreeDisk = Modbus.ReadRegisterUInt32(_Socket, 9064, 9065);
+            double totalDisk = Modbus.ReadRegisterUInt32(_Socket, 9062, 9063);
+            double freeDisk = Modbus.ReadRegisterUInt32(_Socket, 9064, 9065);
             ushort sectorSize = Modbus.ReadRegisterUInt16(_Socket, 9061);
             if (sectorSize > 0)
             {
-                validDisk *= sectorSize;
-                valiFreeDisk *= sectorSize;
+                totalDisk *= sectorSize;
+                freeDisk *= sectorSize;
             }
-            sdtotal = validDisk.ToString("N0");
-            sdfree = valiFreeDisk.ToString("N0");
+            sdtotal = totalDisk.ToString("N0");
+            sdfree = freeDisk.ToString("N0");
 
 
             timesource = Modbus.ReadRegisterUInt16(_Socket, 201);
@@ -406,18 +406,18 @@ namespace GarvoLia
             SN = Modbus.ReadRegisterUInt32(_Socket, 9024, 9025).ToString();
             ushort valu16 = Modbus.ReadRegisterUInt16(_Socket, 9003);
             HW = string.Format("{0:X2}", valu16);
-            FW = (double)Modbus.ReadRegisterUInt16(_Socket, 9006) / 100.0;
+            FW = Modbus.ReadRegisterUInt16(_Socket, 9006) / 100.0;
             FWbuild = Modbus.ReadRegisterUInt16(_Socket, 9050);
-            double validDisk = Modbus.ReadRegisterUInt32(_Socket, 9062, 9063);
-            double valiFreeDisk = Modbus.ReadRegisterUInt32(_Socket, 9064, 9065);
+            double totalDisk = Modbus.ReadRegisterUInt32(_Socket, 9062, 9063);
+            double freeDisk = Modbus.ReadRegisterUInt32(_Socket, 9064, 9065);
             ushort sectorSize = Modbus.ReadRegisterUInt16(_Socket, 9061);
             if (sectorSize > 0)
             {
-                validDisk *= sectorSize;
-                valiFreeDisk *= sectorSize;
+                totalDisk *= sectorSize;
+                freeDisk *= sectorSize;
             }
-            sdtotal = validDisk.ToString("N0");
-            sdfree = valiFreeDisk.ToString("N0");
+            sdtotal = totalDisk.ToString("N0");
+            sdfree = freeDisk.ToString("N0");
 
             _Socket.Shutdown(SocketShutdown.Both);
             _Socket.Close();
@@ -493,7 +493,6 @@ namespace GarvoLia
 
         public static bool GetMACandApp(string ipaddr, int _port, int _timeout, out string MAC, out string app)
         {
-            List<ushort> vals = new List<ushort>();
             MAC = "";
             app = "";
             Socket _Socket = null;
@@ -509,7 +508,7 @@ namespace GarvoLia
 
             // Read APP_ID register
             ushort modelValue = Modbus.ReadRegisterUInt16(_Socket, 9001);
-            double FwValue = (double)Modbus.ReadRegisterUInt16(_Socket, 9006) / 100.0;
+            double FwValue = Modbus.ReadRegisterUInt16(_Socket, 9006) / 100.0;
             ushort FWbuild = Modbus.ReadRegisterUInt16(_Socket, 9050);
 
             // Check to see if running from iON or CyTime APP
@@ -524,17 +523,17 @@ namespace GarvoLia
                 app = "UNKNOWN";   // data found in SER-2408, SER-3200
                 ushort tmpval1 = Modbus.ReadRegisterUInt16(_Socket, 1901);
                 ushort tmpval2 = Modbus.ReadRegisterUInt16(_Socket, 1902);
-                int ionAppVal = 0;
+                int appVersion = 0;
                 // check iON FW app version
                 if (tmpval1 != 0x8000 && tmpval1 != 0 && tmpval1 != 0xFFFF)
                 {
                     // Each byte is an ASCII digit, so 0x3132 and 0x3334 give 1234. A non-digit
                     // byte contributes -1 times its weight.
-                    ionAppVal = (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval1)) * 1000) +
+                    appVersion = (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval1)) * 1000) +
                          (int)(Char.GetNumericValue((char)Modbus.LOBYTE(tmpval1)) * 100) +
                          (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval2)) * 10) +
                          (int)Char.GetNumericValue((char)Modbus.LOBYTE(tmpval2));
-                    app = "ION " + ionAppVal.ToString();
+                    app = "ION " + appVersion.ToString();
                 }
                 else  // check PM FW app version
                 {
@@ -542,11 +541,11 @@ namespace GarvoLia
                     tmpval2 = Modbus.ReadRegisterUInt16(_Socket, 51);
                     if (tmpval1 != 0x8000 && tmpval1 != 0 && tmpval1 != 0xFFFF)
                     {
-                        ionAppVal = (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval1)) * 1000) +
+                        appVersion = (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval1)) * 1000) +
                              (int)(Char.GetNumericValue((char)Modbus.LOBYTE(tmpval1)) * 100) +
                              (int)(Char.GetNumericValue((char)Modbus.HIBYTE(tmpval2)) * 10) +
                              (int)Char.GetNumericValue((char)Modbus.LOBYTE(tmpval2));
-                        app = "PM " + ionAppVal.ToString();
+                        app = "PM " + appVersion.ToString();
                     }
                 }
             }
@@ -723,29 +722,25 @@ namespace GarvoLia
 
         public static ushort GetLastEvent(Socket s)
         {
-            ushort val = Modbus.ReadRegisterUInt16(s, 255);
-            return val;
+            return Modbus.ReadRegisterUInt16(s, 255);
         }
 
         public static short GetTimeZoneOffset(Socket s)
         {
-            short val = (short)Modbus.ReadRegisterUInt16(s, 80 + 4123);
-            return val;
+            return (short)Modbus.ReadRegisterUInt16(s, 80 + 4123);
         }
 
         public static string GetEventsFC20(Socket s, int timeout, int RecNum, ref long ticElapsed, ref bool isValidRecord)
         {
             if (s == null) 
                 return "_Socket = null ERROR!!!";
-            // id / addr/ fc / bytecnt / recnum / datalen / params
-            int eid = 1;       // event ID set to first event (FIFO)
-            ushort addr = 0;  // addr set to 0 for all events in FIFO
-            ushort fc = 10;    // FC set to 10
-            byte tt = 1;      // Data Type as UINT16
-            // The byte count is sent in the request header as given; the reply checked below is
-            // expected to be 27 bytes.
-            byte bytecnt = 20; //  7 regs * 2 bytes each = 14 + 3 + 3 = 20 bytes count
-            byte[] cmdbuffer = Modbus.FormatModbusRequest((ushort)eid, addr, fc, tt, bytecnt, (ushort)RecNum, 00, 00);
+            // transaction id / protocol id / length / unit id / function code / record number
+            ushort transactionId = 1;
+            ushort protocolId = 0;
+            ushort messageLength = 10;  // the 16-byte request less its 6-byte header
+            byte unitId = 1;
+            byte functionCode = 20;     // read file record
+            byte[] cmdbuffer = Modbus.FormatModbusRequest(transactionId, protocolId, messageLength, unitId, functionCode, (ushort)RecNum, 00, 00);
             byte[] rcvbuffer = new byte[256];
             // Receive throws SocketException if no reply arrives within the timeout.
             s.ReceiveTimeout = timeout;  // Timeout value waiting to receive response

@@ -182,7 +182,7 @@ namespace GarvoLia
             if (Count == 0x0B)
             {
                 uint hi = aResponse[9];
-                ushort lo = (ushort)aResponse[10];
+                ushort lo = aResponse[10];
                 retVal = (ushort)((hi << 8) | lo);
 
                 Err = 0;
@@ -333,8 +333,8 @@ namespace GarvoLia
         /// <returns>Returns the bit representation({0|1})</returns>
         public static byte ReadCoil(Socket s, int CoilName)
         {
-            int temp = -1;
-            return ReadCoil(s, CoilName, ref temp);
+            int err = -1;
+            return ReadCoil(s, CoilName, ref err);
         }
         /// <summary>
         /// Err is only set on success, so its value on failure is whatever the caller passed in.
@@ -383,8 +383,8 @@ namespace GarvoLia
 
         public static string WriteCoil(Socket s, int CoilName, int On, bool ignoreReceive)
         {
-            int temp = -1;
-            return WriteCoil(s, CoilName, On, ignoreReceive, ref temp);
+            int err = -1;
+            return WriteCoil(s, CoilName, On, ignoreReceive, ref err);
         }
         /// <summary>
         /// Returns "address:1" when a 12-byte echo reply arrives, "address:0" otherwise, "" when
@@ -551,9 +551,9 @@ namespace GarvoLia
             byte UnitID = 1;
             byte FunctionCode = 6;	// write single register
             // The value is truncated to 16 bits: 70000 becomes 4464 (70000 - 65536).
-            ushort tmp = (ushort)iValue;
-            byte hi = (byte)(tmp / 256);
-            byte lo = (byte)(tmp);
+            ushort value = (ushort)iValue;
+            byte hi = (byte)(value / 256);
+            byte lo = (byte)(value);
 
             byte[] Request = FormatModbusRequest(TransactionID, ProtocolID, MessageLength, UnitID, FunctionCode,
                                                     RegisterName, hi, lo);
