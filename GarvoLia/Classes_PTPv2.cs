@@ -393,7 +393,7 @@ namespace GarvoLia
             buffer = Enumerable.Repeat((byte)0, count).ToArray<byte>();
             // Only the first byte of each little-endian GetBytes result is copied. That byte holds
             // the value only on little-endian hosts.
-            System.Buffer.BlockCopy(BitConverter.GetBytes((Int32)2), 0, buffer, 1, 1); // versionPTP = 2
+            System.Buffer.BlockCopy(BitConverter.GetBytes(2), 0, buffer, 1, 1); // versionPTP = 2
             System.Buffer.BlockCopy(BitConverter.GetBytes((Int16)domain), 0, buffer, 4, 1); // domain
             // Fixed clock identity at offsets 20 to 27, written identically into every message
             // built here.
@@ -475,7 +475,7 @@ namespace GarvoLia
             Byte msgTypeAndTransport = buffer[0];
 
             // Set the message type to Sync (0)
-            buffer[0] = (Byte)(msgTypeAndTransport | (Byte) 0x0);
+            buffer[0] = (Byte)(msgTypeAndTransport | (Byte)PTP_MESSAGE_TYPE.PTP_MESSAGE_SYNC);
 
             // Rewrites byte 0 with the value it already holds.
             System.Buffer.BlockCopy(BitConverter.GetBytes((Int16)buffer[0]), 0, buffer, 0, 1);
@@ -486,14 +486,14 @@ namespace GarvoLia
                 Array.Reverse(_tmp);
             System.Buffer.BlockCopy(_tmp, 0, buffer, 2, 2); // msgLength
             // 30-31
-            _tmp = BitConverter.GetBytes((UInt16)sequenceId);
+            _tmp = BitConverter.GetBytes(sequenceId);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(_tmp);
             System.Buffer.BlockCopy(_tmp, 0, buffer, 30, 2); // sequenceID
             // 32
-            System.Buffer.BlockCopy(BitConverter.GetBytes((Int32)0), 0, buffer, 32, 1); // msgControlField_value
+            System.Buffer.BlockCopy(BitConverter.GetBytes(0), 0, buffer, 32, 1); // msgControlField_value
             // 34-35
-            System.Buffer.BlockCopy(BitConverter.GetBytes((Int32)0), 0, buffer, 34, 1); // originTimestamp_seconds_msb
+            System.Buffer.BlockCopy(BitConverter.GetBytes(0), 0, buffer, 34, 1); // originTimestamp_seconds_msb
             // Together with the previous line, this zeroes the 16-bit seconds high part. Seconds
             // therefore fit in 32 bits only.
             System.Buffer.BlockCopy(BitConverter.GetBytes((UInt16)(0)), 0, buffer, 35, 1); // originTimestamp_seconds_msb
@@ -525,7 +525,7 @@ namespace GarvoLia
             Byte msgTypeAndTransport = buffer[0];
 
             // Set the message type to Delay_Req (1)
-            buffer[0] = (Byte)(msgTypeAndTransport | (Byte)0x1);
+            buffer[0] = (Byte)(msgTypeAndTransport | (Byte)PTP_MESSAGE_TYPE.PTP_MESSAGE_DELAY_REQ);
 
             System.Buffer.BlockCopy(BitConverter.GetBytes((Int16)buffer[0]), 0, buffer, 0, 1);
             Byte[] _tmp;
@@ -535,14 +535,14 @@ namespace GarvoLia
                 Array.Reverse(_tmp);
             System.Buffer.BlockCopy(_tmp, 0, buffer, 2, 2); // msgLength
             // 30-31
-            _tmp = BitConverter.GetBytes((UInt16)sequenceId);
+            _tmp = BitConverter.GetBytes(sequenceId);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(_tmp);
             System.Buffer.BlockCopy(_tmp, 0, buffer, 30, 2); // sequenceID
             // 32
-            System.Buffer.BlockCopy(BitConverter.GetBytes((Int32)(1)), 0, buffer, 32, 1); // msgControlField_value
+            System.Buffer.BlockCopy(BitConverter.GetBytes(1), 0, buffer, 32, 1); // msgControlField_value
             // 34-35
-            System.Buffer.BlockCopy(BitConverter.GetBytes((Int32)0), 0, buffer, 34, 1); // originTimestamp_seconds_msb
+            System.Buffer.BlockCopy(BitConverter.GetBytes(0), 0, buffer, 34, 1); // originTimestamp_seconds_msb
             System.Buffer.BlockCopy(BitConverter.GetBytes((UInt16)(0)), 0, buffer, 35, 1); // originTimestamp_seconds_msb
             // 36-43
 
@@ -567,7 +567,7 @@ namespace GarvoLia
         /// Builds a fresh 44-byte message for each packet. sequenceId is passed by ref so the
         /// caller continues from the last value.
         /// </summary>
-        public void SendPTP(PTP_MESSAGE_TYPE messageType, Byte domain, Byte log, int count, ref UInt16 sequenceId, Int64 pauseNanoseconds)
+        public void SendPTP(PTP_MESSAGE_TYPE messageType, Byte domain, Byte log, int count, ref UInt16 sequenceId, Int64 pauseMicroseconds)
         {
             UInt16 syncMsgLength = 44;
             UInt16 delayMsgLength = 44;
@@ -595,8 +595,7 @@ namespace GarvoLia
                 // port 319, which fails if that port is in use.
                 EthernetTransportLayer.SendUDPmsg(DestinationAddress, 319, buffer);
 
-                // Pause compares this value against elapsed microseconds.
-                Pause(pauseNanoseconds);
+                Pause(pauseMicroseconds);
 
                 i++;
 
