@@ -153,7 +153,7 @@ namespace GarvoLia
             byte action = (byte)NBAUTO_READ;
             // The request is padded to the full 153-byte reply size. Everything after the action
             // byte is zero.
-            byte[] buffer = new byte[153];
+            byte[] buffer = new byte[m_DeviceDataRecordBytes];
 
             Buffer.BlockCopy(BitConverter.GetBytes(DeviceFindKey), 0, buffer, 0, sizeof(Int32));
             buffer[4] = action;

@@ -47,7 +47,7 @@ namespace GarvoLia
             dwThisLen = 0;
             bData = new byte[raw_packet.Length - UpdateDataRecordHeaderLength];
 
-            dwIdKey = ExtractDWord(raw_packet, (int)0);
+            dwIdKey = ExtractDWord(raw_packet, 0);
             bNetBurnerPktType = ExtractByte(raw_packet, 4);
             bAction = ExtractByte(raw_packet, 5);
             bExtra1 = ExtractByte(raw_packet, 6);
@@ -67,7 +67,7 @@ namespace GarvoLia
         {
             int i;
 
-            i = (int)buf[offset];
+            i = buf[offset];
             if (i < 0)
             {
                 i = i + 256;
@@ -134,7 +134,7 @@ namespace GarvoLia
 
             if (bData != null)
             {
-                StuffBytes(raw_data, bData, 20);
+                StuffBytes(raw_data, bData, UpdateDataRecordHeaderLength);
             }
             else
             {

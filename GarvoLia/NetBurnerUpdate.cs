@@ -229,7 +229,6 @@ namespace GarvoLia
         {
             NB_UpdateDataRecord Txp = new NB_UpdateDataRecord();
             Txp.Random_Record_Num = m_dwRandomValue;
-            long len = NB_UpdateDataRecord.UpdateDataRecordHeaderLength;
 
             switch (m_eState)
             {
@@ -249,7 +248,6 @@ namespace GarvoLia
                     if ((m_UserName != null) && (m_PassWord != null))
                     {
                         int totlen = m_UserName.Length + m_PassWord.Length + 2;
-                        len += totlen;
                         byte[] trxdata = new byte[totlen];
                         int i;
                         for (i = 0; i < m_UserName.Length; i++)
@@ -300,7 +298,6 @@ namespace GarvoLia
                     Txp.bData = new byte[Txp.dwThisLen];
                     Array.Copy(m_ConvertedS19.Blob, (int)blobaddress, Txp.bData, 0, Txp.bData.Length);
                     m_dwCurrent_sent_addr = (m_dwCurrent_acked_addr + Txp.dwThisLen);
-                    len += Txp.dwThisLen;
                     break;
 
                 case Update_State.Programming:
@@ -439,7 +436,7 @@ namespace GarvoLia
                             }
                             else
                             {
-                                long per_done = ((100 * ((long)(m_dwCurrent_acked_addr - m_dwBaseaddress))) / (long)(m_dwRecordLen));
+                                long per_done = (100 * (m_dwCurrent_acked_addr - m_dwBaseaddress)) / m_dwRecordLen;
 
                                 m_nbu.SetPercentDone((int)per_done);
                                 m_nLastRTT = m_nLastInterval - m_nTimeOutCount;
@@ -512,8 +509,7 @@ namespace GarvoLia
             m_dwCurrent_acked_addr = m_dwBaseaddress;
             m_dwCurrent_sent_addr = m_dwBaseaddress;
             m_dwRandomValue = new Random().Next();
-            long l = 0xFFFFFFFFL;
-            m_dwRandomValue &= l;
+            m_dwRandomValue &= 0xFFFFFFFFL;
             m_nOutOfOrder = 0;
             m_nRetries = 0;
             m_nLastInterval = 0;

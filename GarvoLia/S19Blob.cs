@@ -25,13 +25,13 @@ namespace GarvoLia
        
         private byte ParseSignedByte(String s)        //from firmupdate passes two characters eg ff
         {
-            long l = Convert.ToInt64(s, 16);
+            long value = Convert.ToInt64(s, 16);
 
-            if (l >= 128)
+            if (value >= 128)
             {
-                l -= 256;
+                value -= 256;
             }
-            return (byte)l;
+            return (byte)value;
         }
 
         private void ParseSRecord(String line)
@@ -51,9 +51,9 @@ namespace GarvoLia
                     S0_Value = line.Substring(2);
                     break;
                 case '3':
-                    int l = Convert.ToInt32(line.Substring(2, 2), 16);
+                    int byteCount = Convert.ToInt32(line.Substring(2, 2), 16);
 
-                    long l1 = Convert.ToInt64(line.Substring(4, 8), 16);
+                    long address = Convert.ToInt64(line.Substring(4, 8), 16);
                     int sum = 0;    //count, address and data bytes, for the record's checksum
                     for (int k = 2; k < line.Length - 2; k += 2)
                     {
@@ -63,16 +63,16 @@ namespace GarvoLia
                     if (CurPosition < 0)    //first time through and CurPosition has been initiallized to -1;
                     {
                         CurPosition = 0; 
-                        BlobStartAddress = l1;
+                        BlobStartAddress = address;
                     }
-                    if (l1 < BlobStartAddress)
+                    if (address < BlobStartAddress)
                     {
                         bHadParseError = true;
                         return;
                     }
-                    CurPosition = l1 - BlobStartAddress; //address minus the first address
-                    l -= 5;
-                    for (int i = 0; i < l; i++)
+                    CurPosition = address - BlobStartAddress; //address minus the first address
+                    byteCount -= 5;
+                    for (int i = 0; i < byteCount; i++)
                     {
                         String s = line.Substring(i * 2, 2);
                         Blob[CurPosition++] = (ParseSignedByte(s));  //Store the data into the blob for this line. Updated CurPosition
@@ -143,22 +143,22 @@ namespace GarvoLia
                 Array.Copy(TempBlob, s19blob.Blob, s19blob.Blob.Length);    //Copying the length of the TempBlob[] bytes to the Blob[].
 
                 s19blob.dwCsum = 0;
-                long l2 = 0;
-                long l3 = 0;
+                long word = 0;
+                long checksum = 0;
                 int j = 0;
                 for (j = 0; j <= s19blob.Blob.Length - 3; j += 4)
                 {
                     j = 0;
                     for (j = 0; j < s19blob.Blob.Length; j += 4)
                     {
-                        l2 = s19blob.Blob[j] & 0xff;
-                        l2 = (l2 << 8) + (s19blob.Blob[j + 1] & 0xff);
-                        l2 = (l2 << 8) + (s19blob.Blob[j + 2] & 0xff);
-                        l2 = (l2 << 8) + (s19blob.Blob[j + 3] & 0xff);
-                        l3 += l2;
+                        word = s19blob.Blob[j] & 0xff;
+                        word = (word << 8) + (s19blob.Blob[j + 1] & 0xff);
+                        word = (word << 8) + (s19blob.Blob[j + 2] & 0xff);
+                        word = (word << 8) + (s19blob.Blob[j + 3] & 0xff);
+                        checksum += word;
                     }
                 }
-                s19blob.dwCsum = l3;
+                s19blob.dwCsum = checksum;
                 
             }
             else
