@@ -121,7 +121,7 @@ namespace GarvoLia
             {
                 // Report the Canceled state, could just be this one
                 e.Canceled = true;
-                e.TimeCanceledUTC = DateTime.UtcNow; ;
+                e.TimeCanceledUTC = DateTime.UtcNow;
                 ProgressCanceledEvent(this, e);
             }
 
@@ -134,11 +134,11 @@ namespace GarvoLia
             Boolean result = true;
             // Deadline in whole milliseconds on the DateTime tick scale. For example, 500 ms
             // requested at tick-ms 1000 gives a deadline of 1500.
-            Int64 timeout = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond + timeout_ms;
+            Int64 deadline = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond + timeout_ms;
 
             // Spins without sleeping, so it keeps one core busy for the whole wait. A timeout_ms
             // of zero or less skips the loop and returns true without reading worker.
-            while (DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond < timeout)
+            while (DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond < deadline)
             {
                 // Cancellation is the only early exit, and it is the only way the result becomes
                 // false.

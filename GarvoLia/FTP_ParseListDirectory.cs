@@ -298,8 +298,7 @@ namespace GarvoLia
             string _fileSize = _cutSubstringFromStringWithTrim(ref processstr, ' ', 0);
 
             // Throws FormatException if the size column is not numeric.
-            Int64 fs = Int64.Parse(_fileSize);
-            f.FileSize = (long)fs;
+            f.FileSize = Int64.Parse(_fileSize);
 
             // startIndex 8 skips past a short "Aug 1 20" prefix so the cut falls after the year or
             // time. The date parse is best-effort and CreateTime stays default on failure.

@@ -89,7 +89,7 @@ namespace GarvoLia
                     {
                         // Each address is followed by a comma, so "a" and "b" are written as
                         // "a,b,". Import skips the trailing empty piece.
-                        outputFile.Write(string.Join(",", s_ip) + ",");
+                        outputFile.Write(s_ip + ",");
                     }
 
                 }
@@ -147,11 +147,11 @@ namespace GarvoLia
         {
             
 
-            IPAddress outUID;
+            IPAddress address;
 
             // Only parseable input is stored. The original string is kept, not the normalized
             // address.
-            if (IPAddress.TryParse(IP, out outUID))
+            if (IPAddress.TryParse(IP, out address))
             {
 
                 // Created lazily, so the caller's null reference becomes a new config on the first
