@@ -195,11 +195,11 @@ namespace SerFwUpdate
                                     // Returns an empty string when all remote sizes match,
                                     // otherwise the text to show. Any exception is rethrown with a
                                     // fixed message, so its detail is lost.
-                                    string boldValue = GarvoLia.FTP_ParseListDirectory.IsValidFileSizes(next.Value.Ip, FtpUserName, FtpPassword, fileList, fileSize);
-                                    if (boldValue != "")
+                                    string sizeError = GarvoLia.FTP_ParseListDirectory.IsValidFileSizes(next.Value.Ip, FtpUserName, FtpPassword, fileList, fileSize);
+                                    if (sizeError != "")
                                     {
                                         _backgroundWorkerFTPcopy.ReportProgress(100, new ProgressStatus(ProgressStatus.ProgressCommand.StatusInfo, next.Value.Ip, next.Key,
-                                                                                                "", fileIndex, fileList.Length, string.Format("Error: {0}", boldValue)));
+                                                                                                "", fileIndex, fileList.Length, string.Format("Error: {0}", sizeError)));
                                         ftpError = true;
                                     }
                                 }
@@ -331,7 +331,7 @@ namespace SerFwUpdate
 
         private bool FtpFile(int index, string ip, ref string user, ref string password, string fileName, int fileIndex, int totalFiles)
         {
-            bool ret = false;
+            bool canceled = false;
 
             //Update dialog box showing next status for file
             _backgroundWorkerFTPcopy.ReportProgress(0, new ProgressStatus(ProgressStatus.ProgressCommand.UpdateProgess, ip, index,
@@ -378,7 +378,7 @@ namespace SerFwUpdate
                         // The math is done in double because bytesSent * 100 as an int would
                         // overflow above about 21 MB. For example, 262144 of 1048576 bytes gives
                         // 25.
-                        double pctComplete = (double)(bytesSent * 100.0) / (double)fs.Length;
+                        double pctComplete = bytesSent * 100.0 / fs.Length;
                         _backgroundWorkerFTPcopy.ReportProgress((int)pctComplete, new ProgressStatus(ProgressStatus.ProgressCommand.UpdateProgess, ip, index,
                             Path.GetFileName(fileName), fileIndex, totalFiles, ""));
 
@@ -386,7 +386,7 @@ namespace SerFwUpdate
                         // be left on the device.
                         if (_backgroundWorkerFTPcopy.CancellationPending)
                         {
-                            ret = true;
+                            canceled = true;
                             break;
                         }
                     }
@@ -398,7 +398,7 @@ namespace SerFwUpdate
             {
             }
 
-            if (ret)
+            if (canceled)
             {//incase of cancel, close off ftp session
                 // A fresh login request is made only to end the session after a cancel; its result
                 // is ignored.
@@ -409,7 +409,7 @@ namespace SerFwUpdate
             _backgroundWorkerFTPcopy.ReportProgress(100, new ProgressStatus(ProgressStatus.ProgressCommand.UpdateProgess, ip, index,
                 Path.GetFileName(fileName), fileIndex, totalFiles, ""));
             
-            return ret;
+            return canceled;
         }
         #endregion
     }
