@@ -1,6 +1,5 @@
 using GarvoLia;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -10,8 +9,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
-using System.Security.Cryptography;
 using System.Windows.Forms;
 
 namespace SerFwUpdate
@@ -65,7 +62,7 @@ namespace SerFwUpdate
         /// <summary>
         /// Port used for every Modbus query in RefreshDataGridRow.
         /// </summary>
-        public static int _portModbus = 502;
+        public static int _portModbus = Modbus.Port;
         /// <summary>
         /// Lowest firmware version accepted, both for an update package and for a device's current
         /// firmware.
@@ -397,8 +394,7 @@ namespace SerFwUpdate
                 // failure as a validation error.
                 UInt32 crc = UInt32.Parse(v0[1], System.Globalization.NumberStyles.AllowHexSpecifier);
                 Int64 size = Int64.Parse(v1[1]);
-                long fs = fi_fn_S19.Length;
-                if (size != fs)
+                if (size != fi_fn_S19.Length)
                 {
                     MessageBox.Show(string.Format("Error validating firmware zip file.\nThe file size for \"{0}\" is invalid.", fn_S19), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return false;
@@ -409,10 +405,10 @@ namespace SerFwUpdate
                 byte[] buffer = new byte[4096];
                 using (Stream inputStream = File.OpenRead(fi_fn_S19.FullName))
                 {
-                    int readed;
-                    while ((readed = inputStream.Read(buffer, 0, buffer.Length)) > 0)
+                    int bytesRead;
+                    while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        newCrc = File_Support.Checksum.ComputeCrc32_Reversed(newCrc, buffer, (uint)readed);
+                        newCrc = File_Support.Checksum.ComputeCrc32_Reversed(newCrc, buffer, (uint)bytesRead);
                     }
                 }
                 if (crc != newCrc)
@@ -479,9 +475,9 @@ namespace SerFwUpdate
             textBoxFWVersion.Text = string.Format("{0:0.00}", fwv);
             // Versions below FW_MINIMUM are refused. The displayed version is reset so later
             // checks cannot compare against it.
-            if (fwv < SerFwUpdate.FormMainApp.FW_MINIMUM)
+            if (fwv < FW_MINIMUM)
             {
-                MessageBox.Show(string.Format("Firmware versions less than {0:0.00} are not supported.", SerFwUpdate.FormMainApp.FW_MINIMUM),
+                MessageBox.Show(string.Format("Firmware versions less than {0:0.00} are not supported.", FW_MINIMUM),
                     this.Text,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Information);
@@ -662,7 +658,6 @@ namespace SerFwUpdate
             foreach (DataGridViewRow dgvr in dataGridView1.Rows)
             {
                 _tbl[dgvr.Index].SetStatus(SER_Device_Update.UpdateStatus.Not_Selected);
-                DataGridViewCheckBoxCell chkCell = dgvr.Cells[ColumnCheck.Index] as DataGridViewCheckBoxCell;
                 // The unboxing cast requires every check cell to hold a bool. The column's
                 // FalseValue and TrueValue, and the bound Checked property, provide one.
                 if ((bool)dgvr.Cells[ColumnCheck.Index].Value == true)
@@ -697,7 +692,7 @@ namespace SerFwUpdate
             Application.DoEvents();
             Clipboard.SetDataObject(dataGridView1.GetClipboardContent());
             Application.DoEvents();
-            _dataGridView_BeforeUpdate = "\nBefore Update:\nSelected" + Clipboard.GetText(TextDataFormat.CommaSeparatedValue) + "";
+            _dataGridView_BeforeUpdate = "\nBefore Update:\nSelected" + Clipboard.GetText(TextDataFormat.CommaSeparatedValue);
             Clipboard.Clear();
             dataGridView1.ClearSelection();
             Application.DoEvents();
@@ -742,7 +737,6 @@ namespace SerFwUpdate
             foreach (DataGridViewRow dgvr in dataGridView1.Rows)
             {
                 _tbl[dgvr.Index].SetStatus(SER_Device_Update.UpdateStatus.Not_Selected);
-                DataGridViewCheckBoxCell chkCell = dgvr.Cells[ColumnCheck.Index] as DataGridViewCheckBoxCell;
                 if ((bool)dgvr.Cells[ColumnCheck.Index].Value == true)
                 {
                     _tbl[dgvr.Index].SetStatus(SER_Device_Update.UpdateStatus.Pending, "Pending...");
@@ -774,7 +768,7 @@ namespace SerFwUpdate
             Application.DoEvents();
             Clipboard.SetDataObject(dataGridView1.GetClipboardContent());
             Application.DoEvents();
-            _dataGridView_BeforeUpdate = "\nBefore Update:\nSelected" + Clipboard.GetText(TextDataFormat.CommaSeparatedValue) + "";
+            _dataGridView_BeforeUpdate = "\nBefore Update:\nSelected" + Clipboard.GetText(TextDataFormat.CommaSeparatedValue);
             Clipboard.Clear();
             dataGridView1.ClearSelection();
             Application.DoEvents();
@@ -858,11 +852,11 @@ namespace SerFwUpdate
         {
             dataGridView1.CurrentCell = null;
 
-            foreach (DataGridViewRow dataGridViewRow in (IEnumerable)dataGridView1.Rows)
+            foreach (DataGridViewRow dataGridViewRow in dataGridView1.Rows)
             {
                 if (!dataGridViewRow.Cells[0].ReadOnly)
                 {
-                    ((DataGridViewCheckBoxCell)dataGridViewRow.Cells[ColumnCheck.Index]).Value = m_ColumnCheckbox.Checked;
+                    dataGridViewRow.Cells[ColumnCheck.Index].Value = m_ColumnCheckbox.Checked;
                 }
             }
         }
@@ -909,13 +903,13 @@ namespace SerFwUpdate
 
             // comms 
             UInt16 model = 0;
-            string hwDate = "";
-            string fwDate = "";
+            string catalog = "";
+            string dom = "";
             string serial = "";
             string hw = "";
             double fw = 0;
             UInt16 build = 0;
-            string mac = "";
+            string sdTotal = "";
             string freeSpace = "";
 
             dgvr.Cells[0].ReadOnly = true;
@@ -931,11 +925,11 @@ namespace SerFwUpdate
             if (_tbl[rowIndex].Mac == "")
             {
                 string foundMAC = "";
-                string _appidstr = "";
+                string appId = "";
 
                 Application.DoEvents();
                 bool found = Commands_Modbus.GetMACandApp(_tbl[rowIndex].Ip, _portModbus, Properties.Settings.Default.ModbusTimeout,
-                    out foundMAC, out _appidstr);
+                    out foundMAC, out appId);
                 Application.DoEvents();
                 if (!found)
                 {
@@ -952,8 +946,8 @@ namespace SerFwUpdate
                 _tbl[rowIndex].Mac = foundMAC;
             }
             if (!Commands_Modbus.GetDeviceStatus(_portModbus, Properties.Settings.Default.ModbusTimeout,
-                _tbl[rowIndex].Ip, ref model, ref hwDate, ref fwDate, ref serial,
-                ref hw, ref fw, ref build, ref mac, ref freeSpace))
+                _tbl[rowIndex].Ip, ref model, ref catalog, ref dom, ref serial,
+                ref hw, ref fw, ref build, ref sdTotal, ref freeSpace))
             {
                 // keep status = no comms
                 _tbl[rowIndex].SetNoComms();
@@ -974,22 +968,22 @@ namespace SerFwUpdate
                 _tbl[rowIndex].SetFW(fw,build);
             }
 
-            bool itemfail = true;
+            bool modelfail = true;
             bool fwfail = true;
             bool freespacefail = true;
             // The device model must equal the package model text exactly.
             if (_tbl[rowIndex].Model == textBoxModel.Text)
-            { itemfail = false; }
+            { modelfail = false; }
 
             // check FW version
-            double devfw = System.Convert.ToDouble(textBoxFWVersion.Text);
+            double packageFw = System.Convert.ToDouble(textBoxFWVersion.Text);
             // The package version must be at least the device's version, and 0 means the device
             // gave none. A device at 1.10 with a 1.20 package passes; with a 1.05 package it
             // fails.
-            if ((fw != 0) && (devfw >= fw))
+            if ((fw != 0) && (packageFw >= fw))
             { fwfail = false; }
             // fail if lower than minimum
-            if (fw < SerFwUpdate.FormMainApp.FW_MINIMUM)
+            if (fw < FW_MINIMUM)
             {
                 fwfail = true;
             }
@@ -1000,7 +994,7 @@ namespace SerFwUpdate
             if (free > required)
             { freespacefail = false; }
 
-            if ((itemfail == false) && (fwfail == false) && (freespacefail == false))
+            if ((modelfail == false) && (fwfail == false) && (freespacefail == false))
             {
                 SetRowSelectable(ref dgvr);
                 // A row that was refused before and now passes is returned to Not_Selected through
@@ -1017,7 +1011,7 @@ namespace SerFwUpdate
                 // before a reason only when an earlier reason is present.
                 dgvr.Cells[DGVC_Status.Index].Value = _NotSupported;
                 dgvr.DefaultCellStyle.BackColor = Color.LightGray;
-                if (itemfail)
+                if (modelfail)
                 {
                     SetCellNotAllowed(rowIndex, DGVC_Model.Index);
                     dgvr.Cells[DGVC_Status.Index].Value = dgvr.Cells[DGVC_Status.Index].Value + "Model";
@@ -1025,14 +1019,14 @@ namespace SerFwUpdate
                 if (fwfail)
                 {
                     SetCellNotAllowed(rowIndex, DGVC_FW.Index);
-                    if (itemfail)
+                    if (modelfail)
                         dgvr.Cells[DGVC_Status.Index].Value = dgvr.Cells[DGVC_Status.Index].Value + ",";
                     dgvr.Cells[DGVC_Status.Index].Value = dgvr.Cells[DGVC_Status.Index].Value + "FW";
                 }
                 if (freespacefail)
                 {
                     SetCellNotAllowed(rowIndex, DGVC_FreeSpace.Index);
-                    if ((itemfail == true) || (fwfail == true))
+                    if ((modelfail == true) || (fwfail == true))
                         dgvr.Cells[DGVC_Status.Index].Value = dgvr.Cells[DGVC_Status.Index].Value + ",";
                     dgvr.Cells[DGVC_Status.Index].Value = dgvr.Cells[DGVC_Status.Index].Value + "Free Space";
                 }
@@ -1117,16 +1111,16 @@ namespace SerFwUpdate
             {
                 // Ctrl+O opens each selected device's address through the shell's default handler
                 // for http.
-                Process IEProcess = new Process();
+                Process browserProcess = new Process();
                 foreach (DataGridViewRow dgvr in dataGridView1.SelectedRows)
                 {
                     try
                     {
                         string ip = dgvr.Cells[DGVC_IPAddress.Index].Value.ToString();
 
-                        IEProcess.StartInfo.UseShellExecute = true;
-                        IEProcess.StartInfo.FileName = "http://" + ip;
-                        IEProcess.Start();
+                        browserProcess.StartInfo.UseShellExecute = true;
+                        browserProcess.StartInfo.FileName = "http://" + ip;
+                        browserProcess.Start();
                     }
                     catch (Exception ex)
                     {
@@ -1140,7 +1134,6 @@ namespace SerFwUpdate
         {
             foreach (DataGridViewRow dgvr in dataGridView1.SelectedRows)
             {
-                string itemNum = dgvr.Cells[DGVC_IPAddress.Index].Value.ToString();
                 // Removes the row's device from the bound list. Row indexes already queued for an
                 // update would no longer match.
                 _tbl.Remove((SER_Device_Update)dgvr.DataBoundItem);
@@ -1175,25 +1168,25 @@ namespace SerFwUpdate
         /// <summary>
         /// Counts only files in the top level of the folder. Subfolders are not included.
         /// </summary>
-        static long GetDirectorySize(string p)
+        static long GetDirectorySize(string path)
         {
             // 1.
             // Get array of all file names.
-            string[] a = Directory.GetFiles(p, "*.*");
+            string[] files = Directory.GetFiles(path, "*.*");
 
             // 2.
             // Calculate total bytes of all files in a loop.
-            long b = 0;
-            foreach (string name in a)
+            long totalBytes = 0;
+            foreach (string name in files)
             {
                 // 3.
                 // Use FileInfo to get length of each file.
                 FileInfo info = new FileInfo(name);
-                b += info.Length;
+                totalBytes += info.Length;
             }
             // 4.
             // Return total size
-            return b;
+            return totalBytes;
         }
 
         public void DeleteTempFolder()
@@ -1324,7 +1317,7 @@ namespace SerFwUpdate
 
         private void buttonAutoFind_Click(object sender, EventArgs e)
         {
-            FormPingIp addp = new FormPingIp((int)(Properties.Settings.Default.PingTimeout));
+            FormPingIp addp = new FormPingIp(Properties.Settings.Default.PingTimeout);
             addp.ProgressEvent += FormPingIp_ProgressEvent;
             addp.ShowDialog();
             EnableStepThree();
