@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L2: device commands over Modbus (register 8002 parameter, then 8001 command code); L6 reboots.
+    // Device commands over Modbus (register 8002 parameter, then 8001 command code); UDP and TCP reboots.
     public class CommandTests
     {
         const string Ip = "127.0.0.22";

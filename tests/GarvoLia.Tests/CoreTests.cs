@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L11-L13, L15-L17: the library calls that need no device.
+    // The library calls that need no device.
     public class CoreTests
     {
         [Theory]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L3: identity, status and diagnostics; L4: PTP settings, status, statistics and diagnostics over Modbus.
+    // Identity, status and diagnostics; PTP settings, status, statistics and diagnostics over Modbus.
     public class DeviceInfoTests
     {
         const string Ip = "127.0.0.23";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L1: Modbus register and coil access.
+    // Modbus register and coil access.
     public class ModbusTests
     {
         const string Ip = "127.0.0.21";

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L10: NetBurner firmware update over UDP 20034 (S19 file read by S19Blob), as a caller with IUpdateNotify runs it.
+    // NetBurner firmware update over UDP 20034 (S19 file read by S19Blob), as a caller with IUpdateNotify runs it.
     public class NetBurnerTests
     {
         const string Ip = "127.0.0.29";

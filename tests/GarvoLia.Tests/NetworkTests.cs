@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L6: UDP debug and bracketed TCP commands; L7: network helpers; L8 (without the login prompt) and L9: FTP.
+    // UDP debug and bracketed TCP commands, network helpers, FTP upload (without the login prompt) and listing check.
     public class NetworkTests
     {
         const string Ip = "127.0.0.26";

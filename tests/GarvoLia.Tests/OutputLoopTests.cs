@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L5: output test loops on a BackgroundWorker, with OutputConfig and ProgressStatus.Wait.
+    // Output test loops on a BackgroundWorker, with OutputConfig and ProgressStatus.Wait.
     public class OutputLoopTests
     {
         const string Ip = "127.0.0.25";

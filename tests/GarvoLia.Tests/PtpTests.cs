@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarvoLia.Tests
 {
-    // L14: PTPv2 messages and their value strings.
+    // PTPv2 messages and their value strings.
     public class PtpTests
     {
         [Theory]

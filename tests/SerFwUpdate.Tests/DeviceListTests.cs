@@ -1,5 +1,5 @@
-// Device list jobs of FormMainApp (P4, P6-P10) and the row status rules, driven through the form's own
-// handlers under Xvfb against stand-in devices (127.0.0.40-127.0.0.59).
+// Device list jobs of FormMainApp (add, import, export, refresh, clear, delete, select all, open) and the row
+// status rules, driven through the form's own handlers under Xvfb against stand-in devices (127.0.0.40-127.0.0.59).
 using System;
 using System.Drawing;
 using System.IO;

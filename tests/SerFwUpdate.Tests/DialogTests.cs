@@ -1,4 +1,4 @@
-// Dialogs the program opens: Auto Find (P5), About (P14) and the FTP login prompt of GarvoLia.FTP (L8),
+// Dialogs the program opens: Auto Find, About and the FTP login prompt of GarvoLia.FTP,
 // under Xvfb against stand-in devices (127.0.0.60-127.0.0.69).
 using System;
 using System.Linq;
