@@ -127,20 +127,20 @@ namespace GarvoLia
             for (int i = 80 + 4141; i <= 80 + 4153; i++)
             {
                 ushort val = Modbus.ReadRegisterUInt16(_Socket, i);
-                int cnt = list.Add(val);
+                int index = list.Add(val);
                 // Entries 9, 11 and 12 are stored as short, entries 5, 6 and 8 are replaced by
                 // strings, and the rest stay ushort. Callers must expect mixed types by position.
                 if (i == (80 + 4150) ||
                     i == (80 + 4152) ||
                     i == (80 + 4153))
-                    list[cnt] = (short)val;   // cast to signed if found above
+                    list[index] = (short)val;   // cast to signed if found above
 
                 if (i == (80 + 4146))
-                    list[cnt] = PTPv2_Strings.GetCommunicationsModel(val);
+                    list[index] = PTPv2_Strings.GetCommunicationsModel(val);
                 if (i == (80 + 4147))
-                    list[cnt] = PTPv2_Strings.GetNetworkTransportProtocol(val);
+                    list[index] = PTPv2_Strings.GetNetworkTransportProtocol(val);
                 if (i == (80 + 4149))
-                    list[cnt] = PTPv2_Strings.GetDelayMechanism(val);
+                    list[index] = PTPv2_Strings.GetDelayMechanism(val);
             }
             _Socket.Close();
             return list;
@@ -658,10 +658,10 @@ namespace GarvoLia
             byte mask = (byte)cfg._Xstart;
             byte end = (byte)cfg._Xmax;
             int loopstep = (int)cfg._LoopDelay;
-            int count = (int)cfg._Xstep;
+            int direction = (int)cfg._Xstep;
             byte maskstep;
             // Counting up starts at Xstart; counting down starts at Xmax.
-            if (count == 0) maskstep = mask; else maskstep = end;
+            if (direction == 0) maskstep = mask; else maskstep = end;
             string statusStr = "";
             Socket _Socket = null;
 
@@ -696,7 +696,7 @@ namespace GarvoLia
                     worker.ReportProgress(0, statusStr);
 
                     // change counter according to the count direction 
-                    if (count == 0)
+                    if (direction == 0)
                         maskstep++;
                     else 
                         maskstep--;
@@ -710,7 +710,7 @@ namespace GarvoLia
 
                     // check counter end value: counting up ends past Xmax, counting down below the
                     // start mask; the byte wrapping to 0 or 255 also ends it.
-                    if ((count == 0) ? (maskstep > cfg._Xmax || maskstep == 0) : (maskstep < mask || maskstep == 255))
+                    if ((direction == 0) ? (maskstep > cfg._Xmax || maskstep == 0) : (maskstep < mask || maskstep == 255))
                     {
                         e.Cancel = true;
                         break;
