@@ -38,4 +38,10 @@ namespace GarvoLia.Tests
             Assert.True(done(d), "device state: " + string.Join(" | ", d.Log()));
         }
     }
+
+    // Runs a worker's reports at once, in order, on the worker's own thread, as a caller's message loop would in turn
+    class InlineContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) { d(state); }
+    }
 }

@@ -66,7 +66,8 @@ namespace GarvoLia.Tests
                 {
                     dev.NetBurnerRecordsToLose = lost;
                     Notify n = new Notify();
-                    Assert.True(Task.Run(() => NetBurnerUpdate.CoreUpdateAction(n, Ip, file, reboot, null, null)).Result);
+                    // Replies and timeouts handled in order, so a late timeout can't send a record twice
+                    Assert.True(Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new InlineContext()); return NetBurnerUpdate.CoreUpdateAction(n, Ip, file, reboot, null, null); }).Result);
                     Assert.True(n.Done.WaitOne(20000), string.Join(" | ", dev.Log()));
                     Assert.Equal(true, n.Result);
                     Assert.Empty(n.Errors);

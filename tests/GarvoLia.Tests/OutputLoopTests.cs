@@ -35,11 +35,6 @@ namespace GarvoLia.Tests
             return reports.ToArray();
         }
 
-        class InlineContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state) { d(state); }
-        }
-
         [Fact]
         public void OutputTest_PulsesTheOutputWithGrowingTimesUntilCancelled()
         {
